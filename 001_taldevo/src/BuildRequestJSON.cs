@@ -2,7 +2,6 @@ using RestSharp;
 using RestSharp.Authenticators;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using WindowsInput;
 
 namespace taldevo
 {

@@ -92,7 +92,7 @@ namespace taldevo
 			}
 		}
 
-		private void MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+		private void ClipboardView_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
 		{
 			father.paste(index);
 		}

@@ -4,7 +4,6 @@ using System;
 using System.Text;
 using System.Windows;
 using taldevo;
-using taldevo.cn;
 using System.IO;
 using System.Threading;
 using RestSharp;

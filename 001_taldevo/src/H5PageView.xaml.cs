@@ -1,4 +1,3 @@
-using taldevo.ui.toastmain.plan;
 using System;
 using System.Windows;
 using System.Windows.Controls;

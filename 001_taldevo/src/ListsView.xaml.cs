@@ -1,4 +1,3 @@
-using Imazen.WebP;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using taldevo.Common;
 using Newtonsoft.Json;
 using System;
 using System.Threading;

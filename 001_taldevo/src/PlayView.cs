@@ -1,4 +1,3 @@
-using taldevo.mediautils;
 using System;
 using System.Threading;
 using System.Windows;

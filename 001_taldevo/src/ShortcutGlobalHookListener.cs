@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.Windows;
-using WindowsInput;
 
 namespace taldevo
 {

@@ -1,4 +1,3 @@
-using taldevo.http;
 using taldevo.ui;
 using RestSharp.Extensions;
 using System;

@@ -1,9 +1,3 @@
-using taldevo.helper;
-using taldevo.helper.adb;
-using taldevo.helper.net;
-using taldevo.helper.view;
-using taldevo.pages.toastview;
-using Imazen.WebP;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -12,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Threading;
-using WindowsInput;
 namespace taldevo
 {
     public class ToastViewHelper

@@ -1,4 +1,3 @@
-using ICSharpCode.SharpZipLib.Zip;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -6,8 +5,6 @@ using System.Collections.Concurrent;
 using System.Net.Sockets;
 using System.Threading;
 using System.Windows;
-using WindowsInput;
-using WindowsInput.Native;
 
 namespace taldevo
 {

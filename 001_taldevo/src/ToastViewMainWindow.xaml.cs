@@ -1,6 +1,3 @@
-using taldevo.function.ai;
-using taldevo.function.secretary;
-using taldevo.ui.card;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Concurrent;
@@ -16,7 +13,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using XiaoAiTranslatePlugin;
 using Point = System.Windows.Point;
 using Timer = System.Threading.Timer;
 using Window = System.Windows.Window;

@@ -10,7 +10,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using System.Windows.Forms.Integration;
-using taldevo.voicecenter;
 using Gecko;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;

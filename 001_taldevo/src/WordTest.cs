@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.IO;
-using WindowsInput;
 using System.Windows.Forms;
 using NAudio.Wave;
 using Newtonsoft.Json.Linq;

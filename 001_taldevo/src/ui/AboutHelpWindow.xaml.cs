@@ -5,7 +5,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Threading;
 using System.Windows.Threading;
-using taldevo.ui.UserControl;
 
 namespace taldevo.ui
 {

@@ -1,4 +1,3 @@
-using taldevo.ui.CustomView;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using System;
@@ -12,7 +11,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using System.Text.RegularExpressions;
-using taldevo.ui.MyWindow;
 
 namespace taldevo.ui
 {

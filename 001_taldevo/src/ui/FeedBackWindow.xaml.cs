@@ -12,17 +12,13 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Input;
 using Newtonsoft.Json;
-using Imazen.WebP;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
-using taldevo.view;
 using System.Windows.Media.Imaging;
 using System.Windows.Media.Animation;
 using System.Web;
-using taldevo.view.setting;
 using System.Windows.Resources;
-using Gecko;
 using taldevo.ui;
 using Control = System.Windows.Controls.Control;
 

@@ -1,4 +1,3 @@
-using taldevo.model;
 using System.Windows.Controls;
 
 namespace taldevo.ui

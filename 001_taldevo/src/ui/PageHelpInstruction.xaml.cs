@@ -6,10 +6,7 @@ using System.Windows.Media;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
 using Newtonsoft.Json.Linq;
-using taldevo.ui.userView;
-using taldevo.ui.content;
 using System.Threading;
-using static taldevo.ui.Constant;
 
 namespace taldevo.ui
 {

@@ -1,4 +1,3 @@
-using taldevo.ui.widgets;
 using System;
 using System.Threading;
 using System.Windows;

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using static taldevo.FNS;
-using static taldevo.FNS.ExtensionMethod;
 
 namespace taldevo.ui
 {

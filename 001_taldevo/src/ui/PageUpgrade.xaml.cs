@@ -9,8 +9,6 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using taldevo.service;
-using ICSharpCode.SharpZipLib.Core;
 using Microsoft.Win32;
 using System.Threading;
 

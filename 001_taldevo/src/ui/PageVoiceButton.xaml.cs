@@ -2,8 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using static taldevo.FNS;
-using static taldevo.FNS.ExtensionMethod;
 
 namespace taldevo.ui
 {

@@ -3,8 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
-using taldevo.Analysis;
-using taldevo.ProtCore;
 
 namespace taldevo.ui
 {

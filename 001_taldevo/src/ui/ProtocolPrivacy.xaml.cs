@@ -9,17 +9,13 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Input;
 using Newtonsoft.Json;
-using Imazen.WebP;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
-using taldevo.view;
 using System.Windows.Media.Animation;
 using System.Web;
-using taldevo.view.setting;
 using System.Windows.Resources;
 using Gecko;
 using Gecko.Events;
-using taldevo.windows;
 using Control = System.Windows.Controls.Control;
 
 namespace taldevo.ui

@@ -1,4 +1,3 @@
-using taldevo.ui.myview;
 using System;
 using System.Collections.Generic;
 using System.CodeDom.Compiler;

@@ -9,7 +9,7 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 
 namespace taldevo.ui.prtsc.view {
-    public class DrawArea    : Control {
+    public class DrawArea    : ContentControl {
         public  Point                downPoint;
         private List<Point>          arrowPoints;
         public  Rect                 oldRect;

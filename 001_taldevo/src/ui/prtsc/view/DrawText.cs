@@ -201,7 +201,7 @@ namespace taldevo.ui.prtsc.view
                     // Under any other direction it stays selected.
                     if (string.IsNullOrEmpty(_TextBox.Text))
                     {
-                        if (taldevo.ui.prtsc.DrawArea.Self.Direction == Direction.Move || taldevo.ui.prtsc.DrawArea.Self.Direction == Direction.None)
+                        if (DrawArea.Self.Direction == Direction.Move || DrawArea.Self.Direction == Direction.None)
                         {
                             PrtscWindow.Entity().RemoveChild(this);
                             PrtscWindow.Entity().DrawAreaView._Text = null;
