@@ -160,9 +160,10 @@ namespace Uninstall.ui
                 System.Net.WebRequest webRequest = System.Net.WebRequest.Create(url);
                 webRequest.Timeout = 4000;  //超时设置
 
-                var httpResponseStream = webRequest.GetResponse().GetResponseStream();
+                var webResponse = webRequest.GetResponse();
+                var httpResponseStream = webResponse.GetResponseStream();
                 httpResponseStream.ReadTimeout = 4000;  //流超时设置
-                long length = webRequest.GetResponse().ContentLength;
+                long length = webResponse.ContentLength;
                 long index = 0;
                 int getLen;
 
