@@ -37,6 +37,7 @@ namespace taldevo
         bool isRealse = false;
         public void Release()
         {
+            isRealse = true;
             // The writer sees this on its next loop check, at most about two seconds later. Errors
             // such as an already disposed collection are ignored.
             try

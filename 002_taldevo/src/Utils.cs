@@ -167,7 +167,7 @@ namespace taldevo
             try
             {
                 Shortcut shortcut = new Shortcut();//设置快捷方式的参数
-                shortcut.Path = formDir + "\\RalteVia.exe";//快捷方式要指向的应用程序路径
+                shortcut.Path = formDir + "\\Mi Smart Mouse.exe";//快捷方式要指向的应用程序路径
                 shortcut.Arguments = "";//设置应用参数
                 shortcut.WorkingDirectory = formDir;//设置应用程序所在的目录。
                 shortcut.Description = "";//描述属性
@@ -205,7 +205,7 @@ namespace taldevo
                 shortLink.WorkingDirectory = formDir; //设置快捷方式的工作目录
              
 
-                shortLink.TargetPath = formDir+"\\RalteVia.exe";//快捷方式所指向的目标路径
+                shortLink.TargetPath = formDir+"\\Mi Smart Mouse.exe";//快捷方式所指向的目标路径
              
 
                 shortLink.IconLocation = formDir+ "\\logo.ico"; //快捷方式的图标路径
@@ -278,7 +278,7 @@ namespace taldevo
 
                     soft.SetValue("dataPath", App.dataPath);
                     soft.SetValue("InstallLocation", appPath);
-                    soft.SetValue("UninstallString", appPath + "\\RalteVia_uninstall.exe");
+                    soft.SetValue("UninstallString", appPath + "\\Mi Smart Mouse_uninstall.exe");
                     soft.SetValue("DisplayIcon", appPath + "\\logo.ico");
                     soft.SetValue("DisplayName", "小爱鼠标");
                     soft.SetValue("Publisher", "小米公司");
@@ -335,7 +335,7 @@ namespace taldevo
                         // A value under this per-user Run key starts the app when this user logs
                         // on.
                         var add = hklm.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", true);
-                        add.SetValue("XiaoAi_More_Mouse", path + "\\RalteVia.exe");
+                        add.SetValue("XiaoAi_More_Mouse", path + "\\Mi Smart Mouse.exe");
                         add.Close();
                     }
                     regist.Close();

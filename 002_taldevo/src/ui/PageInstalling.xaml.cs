@@ -73,9 +73,9 @@ namespace taldevo.ui
 				this.isRun = false;
 				return;
 			}
-			// Needs RalteVia.exe among the unpacked files, or GetVersionInfo throws on this worker
+			// Needs Mi Smart Mouse.exe among the unpacked files, or GetVersionInfo throws on this worker
 			// thread.
-			App.version = FileVersionInfo.GetVersionInfo(this.instalPath + "\\RalteVia.exe").ProductVersion;
+			App.version = FileVersionInfo.GetVersionInfo(this.instalPath + "\\Mi Smart Mouse.exe").ProductVersion;
 			// Replays the unpacked file names as progress from 0 to under 90 over about time
 			// seconds, e.g. 4 files with time 8 wait 2000 ms each. With no files the loop is
 			// skipped.
