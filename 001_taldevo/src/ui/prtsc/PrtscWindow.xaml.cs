@@ -1168,7 +1168,8 @@ namespace taldevo.ui.prtsc
                 case "FULL_SCREEN":
                     this.IsMouseDown = false;
                     this.IsCapture = true;
-                    this.SelectArea = new System.Drawing.Rectangle(0, 0, (int)ScreenUtil.ScreenWidth, (int)ScreenUtil.ScreenHeight);
+                    GetWinRectList();//右键回到选窗口时要用
+                    this.SelectArea = new System.Drawing.Rectangle(0, 0, (int)(ScreenUtil.ScreenWidth * ScreenUtil.ScreenScale), (int)(ScreenUtil.ScreenHeight * ScreenUtil.ScreenScale));
                     UpdateArea();
                     if (this.DrawAreaView.ZoomThumbVisibility != Visibility.Visible) {
                         this.DrawAreaView.ZoomThumbVisibility = Visibility.Visible;
