@@ -17,7 +17,7 @@ namespace taldevo
         {
             // The state parameter is the SHA-1 of "d=" plus the device id. The device id is
             // inserted into the query without URL encoding.
-            return "https://account.bratelix.com/oauth2/auth/code?pt=1&response_type=code&redirect_uri=http://oauth-redirect.example&client_id=YOUR_APP_ID&device_id=" + deviceid + "&state=" + Utils.sha1("d=" + deviceid) + "&_locale=zh_CN&skip_confirm=false&_bannerBiz=aiService";
+            return App.mi_login + "&redirect_uri=http://voice-mouse.example&client_id=YOUR_APP_ID&device_id=" + deviceid + "&state=" + Utils.sha1("d=" + deviceid) + "&_locale=zh_CN&skip_confirm=false&_bannerBiz=aiService";
         }
         /// <summary>
         /// 获取登录的个人信息
@@ -39,7 +39,7 @@ namespace taldevo
                 // application makes afterwards uses them, not just this one.
                 ServicePointManager.Expect100Continue = false;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
-                WebResponse response = WebRequest.Create("https://open.account.bratelix.com/user/profile?clientId=" + t.app_id + "&token=" + t.access_token).GetResponse();
+                WebResponse response = WebRequest.Create(App.mi_userinfo + t.app_id + "&token=" + t.access_token).GetResponse();
                 Stream s = response.GetResponseStream();
                 string str = "";
                 if (s != null)
@@ -72,7 +72,7 @@ namespace taldevo
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                 // Any failure, whether network, JSON or a missing sign field, is swallowed and
                 // returns null.
-                WebResponse response = WebRequest.Create("http://sign-service.example:8081/hyyx/commonController/privateSign?deviceId="+ deviceid).GetResponse();
+                WebResponse response = WebRequest.Create(App.moer_sign + deviceid).GetResponse();
                 Stream s = response.GetResponseStream();
                 string str = "";
                 if (s != null)
