@@ -20,6 +20,7 @@ namespace taldevo
 
         private static ConfManager self;
         public bool isFastCont = true;
+        public string usrid = "default"; // 当前用户在 conf.usrs 中的 id
         private ConfManager()
         {
 
@@ -66,6 +67,23 @@ namespace taldevo
             Thread.Sleep(200);
             App.radioEvent(4005, null);
            
+        }
+
+        // 当前用户的本地数据；没有则新建并加入 conf.usrs
+        public UserInfo GetUserInfo()
+        {
+            UserInfo user = conf.usrs.Find(u => u.id == usrid);
+            if (user == null)
+            {
+                user = new UserInfo(usrid);
+                conf.usrs.Add(user);
+            }
+            return user;
+        }
+
+        public string token()
+        {
+            return AsrManager.Entity().getToken();
         }
 
         /// <summary>

@@ -127,6 +127,7 @@ namespace taldevo
     {
         public bool isEnd;
         public string text;
+        public int type; // 1001 语音输入，1002 语音翻译
         public XaInput(bool isEnd, string text)
         {
             this.isEnd = isEnd;
