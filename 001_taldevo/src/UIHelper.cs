@@ -54,11 +54,13 @@ namespace taldevo
         }
 
         /// <summary>
-        /// Properties.Resources 中按名称取的位图，如 "weather_0"
+        /// Properties.Resources 中按名称取的位图，如 "weather_0"；没有该名称时为 null
         /// </summary>
         public static ImageSource getSource(string name)
         {
             System.Drawing.Bitmap bitmap = (System.Drawing.Bitmap)Properties.Resources.ResourceManager.GetObject(name);
+            if (bitmap == null)
+                return null;
             MemoryStream stream = new MemoryStream();
             bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
             stream.Position = 0;
