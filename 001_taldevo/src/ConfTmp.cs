@@ -115,6 +115,7 @@ namespace taldevo
         public XiaoAiConf xiaoAiInfo;
 
         public List<UserInfo> usrs;
+        public VersionInfo versionInfo;
 
         /// <summary>
         /// The four buttons start at -1, and buttonPair keeps 0. pid_vid is replaced once a device
@@ -181,6 +182,11 @@ namespace taldevo
             if (this.usrs == null || this.usrs.Count == 0)
             {
                 this.usrs = new List<UserInfo>() { new UserInfo("default") };
+                res = true;
+            }
+            if (this.versionInfo == null)
+            {
+                this.versionInfo = new VersionInfo().initDef();
                 res = true;
             }
             if (String.IsNullOrEmpty(deviceid))
