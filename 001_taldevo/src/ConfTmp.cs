@@ -144,6 +144,7 @@ namespace taldevo
             this.voiceBtConf = new VoiceBtConf().initDef();
             this.xiaoAiInfo = new XiaoAiConf().initDef();
             this.usrs = new List<UserInfo>() { new UserInfo("default") };
+            this.versionInfo = new VersionInfo().initDef();
            
         }
 

@@ -151,8 +151,8 @@ namespace taldevo
                 }
                 else if (msg == WM_MOUSEMOVE)
                 {
-                    // 指针碰到屏幕最左边缘时显示能力面板
-                    bool at = Marshal.ReadInt32(lParam) <= SystemInformation.VirtualScreen.Left;
+                    // 不按键时指针碰到屏幕最左边缘，显示能力面板
+                    bool at = Marshal.ReadInt32(lParam) <= SystemInformation.VirtualScreen.Left && Control.MouseButtons == MouseButtons.None;
                     if (at && !atEdge)
                     {
                         post(8013);
