@@ -115,6 +115,7 @@ namespace taldevo
         public XiaoAiConf xiaoAiInfo;
 
         public List<UserInfo> usrs;
+        public VersionInfo versionInfo;
 
         /// <summary>
         /// The four buttons start at -1, and buttonPair keeps 0. pid_vid is replaced once a device
@@ -143,6 +144,7 @@ namespace taldevo
             this.voiceBtConf = new VoiceBtConf().initDef();
             this.xiaoAiInfo = new XiaoAiConf().initDef();
             this.usrs = new List<UserInfo>() { new UserInfo("default") };
+            this.versionInfo = new VersionInfo().initDef();
            
         }
 
@@ -181,6 +183,11 @@ namespace taldevo
             if (this.usrs == null || this.usrs.Count == 0)
             {
                 this.usrs = new List<UserInfo>() { new UserInfo("default") };
+                res = true;
+            }
+            if (this.versionInfo == null)
+            {
+                this.versionInfo = new VersionInfo().initDef();
                 res = true;
             }
             if (String.IsNullOrEmpty(deviceid))
