@@ -23,6 +23,7 @@ namespace taldevo
         public static string trainingPlanUrl = "https://i.ai.example/aiauth";  //测试发布文档分析第一期的服务器地址
         public static string proviewDomain = "https://api-preview.open.ai.example/"; //一方服务域名，预设环境（需要做灰度验证才能推发布环境）
         public static string productDomain = "https://api.open.ai.example/";//一方服务域名，产品环境（需要做灰度验证才能推发布环境）
+        public static string speechUrl = "https://speech.ai.example/";  //小爱语音服务（识别、语义、合成、埋点）
 
         public static string translateUrl = "nlp/translate/v1/general";
         public static string translateLanguageUrl = "nlp/translate/v1/language-detect";
