@@ -220,6 +220,11 @@ namespace taldevo
                 token = TokenString(t);
                 isLogin = true;
             }
+            catch (Exception e)
+            {
+                App.Error("[LOGIN] " + e.Message);
+                return;
+            }
             finally
             {
                 logging = false;
