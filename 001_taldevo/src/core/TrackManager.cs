@@ -205,7 +205,7 @@ namespace taldevo.core
                         // Built-in shortcuts count as system functions when their title is in
                         // SET.ShortcutXa. Other types are classified by icon, with add_app as the
                         // default.
-                        case "xa":
+                        case "Xa":
                             if (SET.ShortcutXa.Contains(viewBuild.title))
                                 action = "system_func";
                             else
