@@ -48,6 +48,7 @@ namespace taldevo
         public static string tokenPath;//token信息存取文件地址
         public static string userInfoPath;//用户信息存取文件地址
         public static string appPath;//从注册表中获取
+        public static string ApptempPath;//日志目录（log）所在目录，升级清理时保留
         public static bool log = false;//是否执行调试日志
         public static bool isDebug = false;//是否执行调试环境
 
@@ -145,6 +146,7 @@ namespace taldevo
             // backslash, which Windows accepts.
             appPath = AppDomain.CurrentDomain.BaseDirectory;
             appPath = (string)Utils.getRegValue("InstallLocation", appPath);//旧版本注册表中可能没有该值，返回默认目录
+            ApptempPath = appPath;
         }
        
         /// <summary>
@@ -457,6 +459,10 @@ namespace taldevo
         public static void radioEvent(int evt,object obj)
         {
             onRadioBroadcast.Invoke(evt,obj);
+        }
+        public static void radioEvent(int evt)
+        {
+            radioEvent(evt, null);
         }
         public static void radioPcm(byte[] pcm)
         {

@@ -31,7 +31,7 @@ namespace taldevo
             int xOffset = 20;
             ScreenData BS = Utils.GetScreen(1);
             ScreenData MS = Utils.GetScreen(0);
-            int es = Utils.GetScreenScale();
+            double es = Utils.GetScreenScale();
             // With two or more screens, MS becomes the primary screen and BS the last non-primary
             // one. With one screen, screens 0 and 1 from Utils.GetScreen are used as they are.
             if (Utils.GetScreenCount() >= 2)

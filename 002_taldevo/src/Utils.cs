@@ -15,7 +15,7 @@ using File = System.IO.File;
 
 namespace taldevo
 {
-    public class Utils
+    public partial class Utils
     {
 
         
