@@ -23,7 +23,7 @@ namespace taldevo {
   
     public void HideMain() {
       this.isShow = false;
-      father.HidePopup("upgrade");
+      father.HidePopup("upgrade", null);
     }
 
     private void BtnClick_Upgrade(object sender, RoutedEventArgs e) {
