@@ -12,9 +12,9 @@ namespace taldevo
     public partial class App : Application
     {
         public static Loger loger;
-        public const string moer_sign = "http://sign.example:8081/hyyx/commonController/privateSign?deviceId=";//取签名
-        public const string mi_login = "https://account.example/oauth2/auth/code?pt=1&response_type=code";//账号认证(授权码模式) 获取code
-        public const string mi_userinfo = "https://open.account.example/user/profile?clientId=";//获取用户头像、昵称;
+        public static string moer_sign = "http://sign.example:8081/hyyx/commonController/privateSign?deviceId=";//取签名
+        public static string mi_login = "https://account.example/oauth2/auth/code?pt=1&response_type=code";//账号认证(授权码模式) 获取code
+        public static string mi_userinfo = "https://open.account.example/user/profile?clientId=";//获取用户头像、昵称;
         public const string callback = "http://callback.example";//鉴权回调地址
 
         public static string feedbackUrl= "https://commonapi-preview.ai.example/api/feedback/mouse/upload";  //  反馈地址
@@ -131,6 +131,17 @@ namespace taldevo
                 feedbackUrl = "https://commonapi.ai.example/api/feedback/mouse/upload";
                 trainingPlanUrl = "https://i.ai.example/aiauth";
             }
+            // 服务地址可由注册表中同名的值改写（如指向本机的替身服务）
+            feedbackUrl = (string)Utils.getRegValue("feedbackUrl", feedbackUrl);
+            otapackUrl = (string)Utils.getRegValue("otapackUrl", otapackUrl);
+            translateOldUrl = (string)Utils.getRegValue("translateOldUrl", translateOldUrl);
+            trainingPlanUrl = (string)Utils.getRegValue("trainingPlanUrl", trainingPlanUrl);
+            proviewDomain = (string)Utils.getRegValue("proviewDomain", proviewDomain);
+            productDomain = (string)Utils.getRegValue("productDomain", productDomain);
+            speechUrl = (string)Utils.getRegValue("speechUrl", speechUrl);
+            moer_sign = (string)Utils.getRegValue("moer_sign", moer_sign);
+            mi_login = (string)Utils.getRegValue("mi_login", mi_login);
+            mi_userinfo = (string)Utils.getRegValue("mi_userinfo", mi_userinfo);
             dataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
             dataPath += @"\" + appName;
             dataPath = (string)Utils.getRegValue("dataPath", dataPath);
