@@ -105,7 +105,7 @@ namespace taldevo.Tests
         public void CombStrParas_OrdersCtrlAltShiftWinThenKey()
         {
             byte[] paras = KeyUtils.CombKeyParas(new[] { "34", Shift, Win, Alt, Ctrl });
-            Assert.Equal("Ctrl+Alt+Shift+Win+PgDn", KeyUtils.CombStrParas(paras));
+            Assert.Equal("Ctrl+Alt+Shift+Win+Page Down", KeyUtils.CombStrParas(paras));
         }
 
         [Fact]

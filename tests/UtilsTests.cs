@@ -156,7 +156,7 @@ namespace taldevo.Tests
                     }
                 }
             };
-            Assert.Equal("一\r\n二\r\n三", Utils.ParseOCR(ocr));
+            Assert.Equal("一\n二\n三", Utils.ParseOCR(ocr));
         }
 
         [Fact]

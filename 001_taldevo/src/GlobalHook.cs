@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using System.Threading;
 using System.Windows.Forms;
 
 namespace taldevo
@@ -194,11 +193,11 @@ namespace taldevo
         }
 
         /// <summary>
-        /// 钩子回调要尽快返回，事件放到线程池广播
+        /// 钩子回调要尽快返回，事件排到UI线程稍后广播（处理者要读窗口状态）
         /// </summary>
         private static void post(int evt)
         {
-            ThreadPool.QueueUserWorkItem(o => App.radioEvent(evt, null));
+            App.Current.Dispatcher.BeginInvoke(new Action(() => App.radioEvent(evt, null)));
         }
     }
 }

@@ -31,8 +31,8 @@ namespace taldevo
                 0x2D, 0x24, 0x21, 0x2E, 0x23, 0x22, 0x27, 0x25, 0x28, 0x26, 0x90, 0x6F, 0x6A, 0x6D, 0x6B, 0x6E, 0x5D };
             int[] hids = { 0x28, 0x29, 0x2A, 0x2B, 0x2C, 0x2D, 0x2E, 0x2F, 0x30, 0x31, 0x33, 0x34, 0x35, 0x36, 0x37, 0x38, 0x39, 0x46, 0x47, 0x48,
                 0x49, 0x4A, 0x4B, 0x4C, 0x4D, 0x4E, 0x4F, 0x50, 0x51, 0x52, 0x53, 0x54, 0x55, 0x56, 0x57, 0x63, 0x65 };
-            string[] names = { "Enter", "Esc", "Backspace", "Tab", "Space", "-", "=", "[", "]", "\\", ";", "'", "`", ",", ".", "/", "CapsLock", "PrtSc", "ScrollLock", "Pause",
-                "Insert", "Home", "PgUp", "Delete", "End", "PgDn", "Right", "Left", "Down", "Up", "NumLock", "NumPad/", "NumPad*", "NumPad-", "NumPad+", "NumPad.", "Apps" };
+            string[] names = { "Enter", "Esc", "Backspace", "Tab", "Space", "-", "=", "[", "]", "\\", ";", "'", "`", ",", ".", "/", "CapsLock", "Print Screen", "Scroll Lock", "Pause",
+                "Insert", "Home", "Page Up", "Delete", "End", "Page Down", "Right", "Left", "Down", "Up", "NumLock", "NumPad/", "NumPad*", "NumPad-", "NumPad+", "NumPad.", "Apps" };
             for (int i = 0; i < vks.Length; i++) Add(vks[i], 7, names[i], hids[i]);
             return t;
         }
@@ -61,7 +61,7 @@ namespace taldevo
         }
 
         /// <summary>
-        /// 按键参数的显示文字，如 "Ctrl+Alt+Shift+PgDn"
+        /// 按键参数的显示文字，如 "Ctrl+Alt+Shift+Page Down"
         /// </summary>
         public static string CombStrParas(byte[] paras)
         {

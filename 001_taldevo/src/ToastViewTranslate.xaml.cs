@@ -538,9 +538,9 @@ namespace taldevo
                     margin = new Thickness(80, 49, 0, 0);
                     break;
                 case T_OUTMAX:
-                    // For T_OUTMAX, obj is the detected source language. "en" switches the unit of
-                    // the limit in the hint.
-                    TranslateHint.Text = "所选文字请控制在" + OUTMAX + (obj.Equals("en") ? "个单词以内" : "个字符以内");
+                    // For T_OUTMAX, obj is a TranslateQuery whose language is the source language.
+                    // "en" switches the unit of the limit in the hint.
+                    TranslateHint.Text = "所选文字请控制在" + OUTMAX + (((TranslateQuery)obj).language == "en" ? "个单词以内" : "个字符以内");
                     margin = new Thickness(26, 49, 0, 0);
                     break;
                 default:

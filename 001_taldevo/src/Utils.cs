@@ -764,7 +764,7 @@ namespace taldevo
         /// </summary>
         public static string ParseOCR(XaOcr ocr)
         {
-            return string.Join("\r\n", ocr.data.regions.Where(r => r.lines != null).SelectMany(r => r.lines).Select(l => l.text));
+            return string.Join("\n", ocr.data.regions.Where(r => r.lines != null).SelectMany(r => r.lines).Select(l => l.text));
         }
         #endregion
     }

@@ -2,7 +2,7 @@
 // OAuth sign-in, token and profile, speech, OTA check and package download, feedback upload, training plans, skills and
 // smart-home devices, analytics. It listens on 127.0.0.1 and answers in the JSON shapes the programs read.
 // Bookkeeping is real (issued codes and tokens, stored skills, feedback files, OTA answers from the packages in <data>/ota);
-// what no package can do is plain: the text is its own translation, a fixed language, no OCR lines, a fixed recognition text.
+// what no package can do is plain: the text is its own translation, a fixed language (zh-Hans), no OCR lines, a fixed recognition text.
 // Usage: server <port> <data folder>
 using System;
 using System.Collections.Generic;
@@ -107,14 +107,14 @@ namespace StubServer
             {
                 string text = HttpUtility.HtmlEncode(q["text"] ?? "");
                 Send(ctx, Known(auth) ? 200 : 401, "text/html; charset=utf-8",
-                    Encoding.UTF8.GetBytes("<html><body><div id=\"root\"><span class=\"toTextCopy___2bkPn\">" + text + "</span></div></body></html>"));
+                    Encoding.UTF8.GetBytes("<html><body><div id=\"root\"><div><p>" + text + "</p><span class=\"toTextCopy___2bkPn\"></span></div></div></body></html>"));
             }
             else if (path.EndsWith("/nlp/translate/v1/general") || path.EndsWith("/nlp/translate/v1/punctuate") || path.EndsWith("/nlp/translate/v1/language-detect"))
             {
                 if (!Known(auth)) { Json(ctx, 200, Status("401", "unauthorized")); return; }
                 string text = (string)JsonNode.Parse(body)?["text"] ?? "";
                 var res = Status("200", "ok");
-                res["data"] = new JsonObject { ["result"] = text, ["language"] = "zh", ["prob"] = 1.0 };
+                res["data"] = new JsonObject { ["result"] = text, ["language"] = "zh-Hans", ["prob"] = 1.0 };
                 Json(ctx, 200, res);
             }
             else if (path.EndsWith("/vision/ocr/v1/general"))

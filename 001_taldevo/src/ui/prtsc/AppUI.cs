@@ -28,7 +28,6 @@ namespace taldevo.ui.prtsc
             MaskLeftWidth = ScreenUtil.ScreenWidth;
             MaskRightWidth = MaskTopWidth = MaskTopHeight = MaskBottomHeight = 0;
             MaxHeight = 0;
-            OcrState = false;
             SelectTool = Tool.Null;
             SelectColor = DefaultColor.Red;
             UndoState = Cmd.INVALID;
