@@ -42,6 +42,8 @@ namespace taldevo {
           break;
         case "btn_Upgrade":
           HideMain();
+          // PageAboutOption handles 4014 and 4018; it is built here when the About page was never opened.
+          ui.PageAboutOption.Entity();
         App.radioEvent(4014, null);
           break;
         default:
@@ -55,6 +57,7 @@ namespace taldevo {
         // Tag "10" is the only handled value; other tags are ignored.
         case "10":
           HideMain();
+          ui.PageAboutOption.Entity();
           App.radioEvent(4018, null);
           break;
         default:

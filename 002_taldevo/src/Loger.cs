@@ -168,7 +168,7 @@ namespace taldevo
         {
             var time = DateTime.Now;
         
-            DirectoryInfo dir = new DirectoryInfo(App.ApptempPath + "\\log\\");
+            DirectoryInfo dir = new DirectoryInfo(App.ApptempPath + "\\log\\" + time.Year + "\\" + time.Month + "\\");
             if (!dir.Exists)
             {
                 Directory.CreateDirectory(dir.FullName);

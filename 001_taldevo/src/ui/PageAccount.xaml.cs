@@ -60,7 +60,7 @@ namespace taldevo.ui {
         public void onEvent(int evt, object obj) {
             switch (evt) {
             case 4001:
-                if (NetErrer.Visibility != Visibility.Visible) {
+                if (!Dispatcher.Invoke(() => NetErrer.Visibility == Visibility.Visible)) {
                     break;
                 }
                 // When the network comes back, the error view is replaced only while the page is
@@ -326,8 +326,7 @@ namespace taldevo.ui {
 
             while (isRunNet) {
                 if (AppState.IsNet()) {
-                    // NetErrer is read off the UI thread here.
-                    if (NetErrer.Visibility == Visibility.Visible && isLoad) {
+                    if (Dispatcher.Invoke(() => NetErrer.Visibility == Visibility.Visible) && isLoad) {
                         initView();
                     }
                 } else {

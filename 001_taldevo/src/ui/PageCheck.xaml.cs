@@ -282,7 +282,7 @@ namespace taldevo.ui
             // by the check result.
             int angle = 0;
             new Thread(() => {
-                while (this.Loging.Visibility == Visibility.Visible)
+                while (Dispatcher.Invoke(() => Loging.Visibility == Visibility.Visible))
                 {
                     angle += 6;
                     if (angle > 360)

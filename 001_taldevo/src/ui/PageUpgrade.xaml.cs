@@ -590,9 +590,9 @@ namespace taldevo.ui
                 AddAppReg();
                 StringBuilder appBatFile = new StringBuilder();
                 appBatFile.Append(" /C ping 1.1.1.1 -n 1 -w 3000 > Nul");
-                appBatFile.Append(" & for /l %x in (1, 1, 10) do tasklist /nh|find /i \"RalteVia.exe\"");
+                appBatFile.Append(" & for /l %x in (1, 1, 10) do tasklist /nh|find /i \"Mi Smart Mouse.exe\"");
                 appBatFile.Append(" & if ERRORLEVEL 1 (ping 1.1.1.1 -n 1 -w 3000 > Nul");
-                appBatFile.Append(" & taskkill /f /im \"RalteVia.exe\"");
+                appBatFile.Append(" & taskkill /f /im \"Mi Smart Mouse.exe\"");
                 if (File.Exists(@"c:\windows\system32\xcopy.exe"))
                 {
                     appBatFile.Append(" & c:\\windows\\system32\\xcopy.exe /Y /E \"" + dealPath + "\" \"" + App.appPath + "\"");
@@ -607,9 +607,9 @@ namespace taldevo.ui
                 }
 
                 appBatFile.Append(" & rd /s /q \"" + dealPath + "\"");
-                appBatFile.Append(" & explorer.exe \"" + App.appPath + "\\RalteVia.exe\"");
+                appBatFile.Append(" & explorer.exe \"" + App.appPath + "\\Mi Smart Mouse.exe\"");
                 appBatFile.Append(" & exit) else (ping 1.1.1.1 -n 1 -w 1000 > Nul");
-                appBatFile.Append(" & taskkill /f /im \"RalteVia.exe\")");
+                appBatFile.Append(" & taskkill /f /im \"Mi Smart Mouse.exe\")");
 
                 System.Diagnostics.ProcessStartInfo PSInfo = new System.Diagnostics.ProcessStartInfo("cmd.exe", appBatFile.ToString());
                 PSInfo.WindowStyle = ProcessWindowStyle.Hidden;
@@ -632,7 +632,7 @@ namespace taldevo.ui
             {
                 try
                 {
-                    App.version = FileVersionInfo.GetVersionInfo(App.appPath + "\\tmp\\RalteVia.exe").ProductVersion;
+                    App.version = FileVersionInfo.GetVersionInfo(App.appPath + "\\tmp\\Mi Smart Mouse.exe").ProductVersion;
                 }
                 catch
                 {
