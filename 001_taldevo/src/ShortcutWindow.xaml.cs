@@ -774,6 +774,8 @@ namespace taldevo
             {
                 case "Setting":
                     {
+                        // PageXiaoAi must exist before 7024 is raised to take its scroll offset.
+                        ui.PageXiaoAi.Entity();
                         App.radioEvent(7024, 420);
                         break;
                     }

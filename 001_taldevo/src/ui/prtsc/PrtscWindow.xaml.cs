@@ -893,6 +893,7 @@ namespace taldevo.ui.prtsc
         public void OnSetting()
         {
             HideMain();
+            PageXiaoAi.Entity();
             App.radioEvent(7024, 580);
         }
         #endregion
