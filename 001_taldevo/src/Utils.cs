@@ -75,11 +75,12 @@ namespace taldevo
         }
 
         /// <summary>
-        /// 用户体验改善计划（安装时写入的 UserPlan），与 UserPlan.TJL 比较
+        /// 用户体验改善计划，与 UserPlan.TJL 比较：关于页改过时以配置为准，否则取安装时写入的 UserPlan
         /// </summary>
         public static int IsUserPlan()
         {
-            return RegInt("UserPlan");
+            string plan = ConfManager.Entity().conf?.xiaoAiInfo?.UserPlan;
+            return plan == null ? RegInt("UserPlan") : plan == "true" ? (int)UserPlan.TJL : 0;
         }
 
         static int RegInt(string name)

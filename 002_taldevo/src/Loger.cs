@@ -79,6 +79,7 @@ namespace taldevo
                 }
                 else
                 {
+                    onLog?.Invoke(data);
                     try
                     {
                         var b = System.Text.Encoding.UTF8.GetBytes(data);
