@@ -423,6 +423,7 @@ namespace taldevo.ui
                     break;
                 case "able_lowpowernote":
                     CFM.conf.mouseConf.LowerHint = check.IsChecked.Value ? "true" : "false";
+                    Utils.setPower(check.IsChecked.Value ? 1 : 0);//ConfManager按Utils.getPower()提示低电量
                     CFM.WriteConf();
                     break;
                 case "able_remember":
