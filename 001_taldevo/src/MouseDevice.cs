@@ -20,9 +20,7 @@ namespace taldevo
         /// <summary>
         /// 按键功能码即下标（帮助页“支持功能”的顺序）
         /// </summary>
-        public static readonly string[] KeyNames = { "Enter键", "滚轮中键", "向左滚动", "向右滚动", "无功能", "前进", "后退", "复制", "粘贴",
-            "放大", "缩小", "静音", "提高音量", "降低音量", "提高DPI", "降低DPI", "剪切", "撤销", "搜索", "新建浏览器标签页", "关闭当前标签页",
-            "任务视图", "窗口向左贴靠", "窗口向右贴靠", "关闭当前窗口", "显示桌面", "此电脑", "Windows设置", "自定义快捷键" };
+        public static readonly string[] KeyNames = KeyUtils.GetRollerAble(null);
         public static readonly byte CUSTOM = (byte)Array.IndexOf(KeyNames, "自定义快捷键");
 
         public string product;
