@@ -482,17 +482,18 @@ namespace taldevo
         }
 
         /// <summary>
-        /// 6004 的文字：作为 SpeechSynthesizer.Speak 交给弹窗显示，合成后交给播放器。
+        /// 6004 的文字：弹窗处理完 6004 后，像服务的应答一样合成并发出 SpeechSynthesizer.Speak 与 Dialog.Finish（显示并播放）。
         /// </summary>
         void Say(string text)
         {
             if (string.IsNullOrEmpty(text))
                 return;
-            App.radioEvent(1500, new XaMessage { header = new XaHeader { ns = "SpeechSynthesizer", name = "Speak", dialog_id = Guid.NewGuid().ToString("N") }, payload = new XaPayload { text = text } });
             new Thread(() =>
             {
+                string did = Guid.NewGuid().ToString("N");
                 Tts(text);
-                PlayerManager.Entity().Play();
+                App.radioEvent(1500, new XaMessage { header = new XaHeader { ns = "SpeechSynthesizer", name = "Speak", dialog_id = did }, payload = new XaPayload { text = text } });
+                App.radioEvent(1500, new XaMessage { header = new XaHeader { ns = "Dialog", name = "Finish", dialog_id = did }, payload = new XaPayload() });
             }) { IsBackground = true }.Start();
         }
 
