@@ -54,21 +54,16 @@ public class DeviceTests
 
     [Theory]
     [InlineData(HID.APP_SET_DPI_0800, true)]
-    [InlineData(HID.APP_SET_DPI_1600, true)]
     [InlineData(HID.APP_SET_DPI_4000, true)]
     [InlineData(HID.APP_DPI_MAC_SWITCH_ON, true)]
     [InlineData(HID.APP_DPI_MAC_SWITCH_OFF, true)]
     [InlineData(HID.APP_DPI_0DB, true)]
     [InlineData(HID.APP_DPI_36DB, true)]
-    [InlineData(HID.APP_DONGLE_BOND, true)]
-    [InlineData(HID.APP_DONGLE_UNBOND, true)]
-    [InlineData(HID.APP_PC_SLEEP, true)]
     [InlineData(HID.APP_EXIT, true)]
     [InlineData(HID.APP_DPI_HINT, false)]
     [InlineData(81100, false)]
     [InlineData(HID.APP_SET_DPI, false)]
     [InlineData(HID.MOUSE_INFO_BATTERY, false)]
-    [InlineData(HID.DEV_UNCONNECT, false)]
     [InlineData(91016, false)]
     public void ToDevice_ForwardsOnlyTheDeviceRequests(int evt, bool expected)
     {

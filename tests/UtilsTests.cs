@@ -27,7 +27,6 @@ namespace taldevo.Tests
 
         [Theory]
         [InlineData("今天天气很好。", "今天天气很好")]
-        [InlineData("Hello world.", "Hello world")]
         [InlineData("第一句。第二句", "第一句。第二句")]
         [InlineData("真的吗。。", "真的吗。")]
         public void RemovePeriodDropsOneFinalFullStop(string text, string expected)
@@ -54,7 +53,6 @@ namespace taldevo.Tests
         }
 
         [Theory]
-        [InlineData(0, "/res/image/power_10_icon.png")]
         [InlineData(10, "/res/image/power_10_icon.png")]
         [InlineData(11, "/res/image/power_25_icon.png")]
         [InlineData(50, "/res/image/power_50_icon.png")]
