@@ -145,7 +145,7 @@ namespace taldevo
                 {
                     if (GetButton(msg) == MouseButtons.Left)
                     {
-                        post(8012);//点击别处隐藏面板
+                        App.radioEvent(8012, null);//点击别处隐藏面板：各面板要在界面线程（钩子所在线程）查看指针位置
                     }
                     onHookEvent?.Invoke(4016, new HookEvent { wParam = msg });
                 }

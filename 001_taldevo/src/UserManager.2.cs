@@ -31,7 +31,7 @@ namespace taldevo
         }
 
         /// <summary>
-        /// 技能的捷径格子：勾了就新建（排在最后）或改名换图标（位置颜色不变），没勾就移除。
+        /// 技能的捷径格子：勾了就新建（排在最后，点过之前带新标记）或改名换图标（位置颜色不变），没勾就移除。
         /// </summary>
         public static void SetShortcut(UserInfo user, bool isShortcut, string from, string icon, string title, string id)
         {
@@ -42,7 +42,7 @@ namespace taldevo
             }
             else if (vb == null)
             {
-                user.shortcuts.Add(new ShortcutViewBuild(id, from, title, icon, user.shortcuts.Count));
+                user.shortcuts.Add(new ShortcutViewBuild(id, from, title, icon, user.shortcuts.Count) { isNew = true });
             }
             else
             {

@@ -143,7 +143,7 @@ namespace taldevo
 
         public void addShortcut(string title)
         {
-            user.shortcuts.Add(new ShortcutViewBuild(title, user.shortcuts.Count));
+            user.shortcuts.Add(new ShortcutViewBuild(title, user.shortcuts.Count) { isNew = true });
             CFM.WriteConf();
             App.radioEvent(4030, user);
         }

@@ -675,11 +675,11 @@ namespace taldevo
         }
 
         /// <summary>
-        /// 训练计划本地执行动作的 value
+        /// 训练计划本地执行动作的 value；输入文本（exectype 1）转义后存放，读出的各处用 Regex.Unescape 还原
         /// </summary>
         public static string Value_in_result_action(string type, string value)
         {
-            return JsonConvert.SerializeObject(new Value_in_result_action { exectype = type, execvalue = value });
+            return JsonConvert.SerializeObject(new Value_in_result_action { exectype = type, execvalue = type == "1" ? Regex.Escape(value) : value });
         }
 
         public static int GetAudioIndex(List<XaAudioItmes> items, string audioId)

@@ -142,7 +142,11 @@ namespace StubServer
             else if (path.EndsWith("/deviceList"))
                 Json(ctx, 200, new JsonObject { ["status"] = new JsonObject { ["code"] = 0, ["name"] = "ok", ["type"] = "" }, ["devices"] = new JsonArray() });
             else if (path.EndsWith("/smartmiot/intention/device"))
-                Json(ctx, 200, new JsonObject { ["code"] = 0, ["message"] = "ok", ["result"] = q["contentDetail"] });
+            {
+                // 一条意图（XaMiot_Device_Intention），应用补上 device_alias_name 等后存为 miotV2 动作
+                var detail = JsonNode.Parse(q["contentDetail"] ?? "{}");
+                Json(ctx, 200, new JsonObject { ["query"] = (string)detail["content"] ?? "", ["domain"] = "smartMiot", ["to_operate_alias_devices"] = new JsonArray(JsonNode.Parse(q["device"] ?? "{}")) });
+            }
             else if (path.EndsWith("/track"))
             {
                 int n;
@@ -196,8 +200,9 @@ namespace StubServer
         // ---------------- training plans ----------------
         static void Skills(HttpListenerContext ctx, string method, string path, System.Collections.Specialized.NameValueCollection q, string body, string auth)
         {
-            if (!Known(auth)) { Json(ctx, 200, new JsonObject { ["code"] = 401, ["message"] = "unauthorized" }); return; }
-            string file = Path.Combine(data, "skills_" + Md5(Encoding.UTF8.GetBytes(Token(auth))) + ".json");
+            // 保存读 Err{error{code,msg}}（msg 本身是 JSON），列表读 code，删除找 "code":0
+            if (!Known(auth)) { Json(ctx, 200, new JsonObject { ["code"] = 401, ["message"] = "unauthorized", ["error"] = new JsonObject { ["code"] = 401, ["msg"] = "{\"message\":\"unauthorized\"}" } }); return; }
+            string file = SkillsFile(auth);
             lock (gate)
             {
                 var skills = File.Exists(file) ? JsonNode.Parse(File.ReadAllText(file)).AsArray() : new JsonArray();
@@ -235,6 +240,22 @@ namespace StubServer
                 File.WriteAllText(file, skills.ToJsonString());
                 Json(ctx, 200, new JsonObject { ["code"] = 0, ["message"] = "success", ["result"] = new JsonObject { ["id"] = sid } });
             }
+        }
+
+        static string SkillsFile(string auth) => Path.Combine(data, "skills_" + Md5(Encoding.UTF8.GetBytes(Token(auth))) + ".json");
+
+        // 问法是某条训练计划的触发语时，该计划要执行的动作（randomPick 时随机取一条），否则 null
+        static List<JsonNode> Plan(string auth, string query)
+        {
+            if (!Known(auth) || query == null) return null;
+            string file = SkillsFile(auth);
+            JsonNode skill;
+            lock (gate)
+                skill = File.Exists(file) ? JsonNode.Parse(File.ReadAllText(file)).AsArray().FirstOrDefault(s => s["trigger"]["items"].AsArray()
+                    .Any(i => string.Equals((string)i["value"], query.Trim(), StringComparison.OrdinalIgnoreCase))) : null;
+            if (skill == null) return null;
+            var results = skill["results"].AsArray().ToList();
+            return (string)skill["strategy"] == "randomPick" && results.Count > 1 ? new List<JsonNode> { results[new Random().Next(results.Count)] } : results;
         }
 
         // ---------------- helpers ----------------

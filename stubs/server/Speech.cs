@@ -1,5 +1,6 @@
 // Stand-in for the speech service (App.speechUrl): recognition, text query, synthesis.
 // Plain: every utterance that carried audio is recognised as one fixed text, an answer repeats the query,
+// a stored training plan's trigger phrase gets that plan's replies and local actions (Execute),
 // and synthesis returns silent MP3 frames whose length follows the text.
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -29,7 +30,7 @@ namespace StubServer
             if (nlp)
             {
                 var query = JsonNode.Parse(Encoding.UTF8.GetString(raw));
-                Answer(messages, (string)query["dialog_id"], (string)query["query"]);
+                Answer(messages, (string)query["dialog_id"], (string)query["query"], auth);
             }
             else
             {
@@ -53,7 +54,7 @@ namespace StubServer
                 else
                 {
                     messages.Add(Recognized(id, true));
-                    if (q["mode"] == "skill") Answer(messages, id, heard);
+                    if (q["mode"] == "skill") Answer(messages, id, heard, auth);
                 }
             }
             Json(ctx, 200, new JsonObject { ["code"] = 0, ["message"] = "ok", ["messages"] = messages });
@@ -66,11 +67,24 @@ namespace StubServer
                 new JsonObject { ["is_final"] = final, ["results"] = new JsonArray(new JsonObject { ["text"] = heard }) });
         }
 
-        static void Answer(JsonArray messages, string dialog, string query)
+        // 训练计划的触发语：回复文字，本地动作以 Personalize.Execute 的 cmds 交给应用（智能家居由云端执行，这里没有设备）
+        static void Answer(JsonArray messages, string dialog, string query, string auth)
         {
             messages.Add(Message(dialog, "Nlp", "StartAnswer", new JsonObject()));
-            messages.Add(Message(dialog, "Template", "Toast", new JsonObject { ["text"] = query }));
-            messages.Add(Message(dialog, "SpeechSynthesizer", "Speak", new JsonObject { ["text"] = query }));
+            var plan = Plan(auth, query);
+            var cmds = new JsonArray();
+            foreach (var r in plan ?? new List<JsonNode> { new JsonObject { ["type"] = "text", ["value"] = query } })
+            {
+                if ((string)r["type"] == "localexec")
+                    cmds.Add(new JsonObject { ["cmd"] = (string)r["value"], ["type"] = "localexec" });
+                else if ((string)r["type"] == "text")
+                {
+                    messages.Add(Message(dialog, "Template", "Toast", new JsonObject { ["text"] = (string)r["value"] }));
+                    messages.Add(Message(dialog, "SpeechSynthesizer", "Speak", new JsonObject { ["text"] = (string)r["value"] }));
+                }
+            }
+            if (cmds.Count > 0)
+                messages.Add(Message(dialog, "Personalize", "Execute", new JsonObject { ["cmds"] = cmds }));
             messages.Add(Message(dialog, "Dialog", "Finish", new JsonObject()));
         }
 
