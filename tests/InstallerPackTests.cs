@@ -29,13 +29,15 @@ namespace taldevo.Tests
         }
 
         [Fact]
-        public void Payload_carries_the_uninstaller_as_built()
+        public void Payload_carries_the_tray_app_and_the_uninstaller_as_built()
         {
-            string dir = System.AppDomain.CurrentDomain.BaseDirectory;
+            string dir = Path.GetDirectoryName(typeof(InstallerPackTests).Assembly.Location);
             using (Stream pack = Assembly.LoadFile(Path.Combine(dir, "Mi Smart Mouse_pack.exe")).GetManifestResourceStream("taldevo.PackSource.pkres"))
             {
                 Dictionary<string, byte[]> files = ReadPack(pack);
                 Assert.Equal(File.ReadAllBytes(Path.Combine(dir, "Mi Smart Mouse_uninstall.exe")), files["\\Mi Smart Mouse_uninstall.exe"]);
+                Assert.Equal(File.ReadAllBytes(Path.Combine(dir, "Mi Smart Mouse.exe")), files["\\Mi Smart Mouse.exe"]);
+                Assert.True(files.ContainsKey("\\logo.ico"));
             }
         }
     }
