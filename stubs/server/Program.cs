@@ -1,8 +1,9 @@
 // Stand-in server for the remote services the programs call: translation, punctuation, language detection and OCR,
 // OAuth sign-in, token and profile, speech, OTA check and package download, feedback upload, training plans, skills and
 // smart-home devices, analytics. It listens on 127.0.0.1 and answers in the JSON shapes the programs read.
-// Bookkeeping is real (issued codes and tokens, stored skills, feedback files, OTA answers from the packages in <data>/ota);
-// what no package can do is plain: the text is its own translation, a fixed language (zh-Hans), no OCR lines, a fixed recognition text.
+// Bookkeeping is real (issued codes and tokens, one account per signing-in device, stored skills, feedback files, analytics log,
+// OTA answers from the packages in <data>/ota); what no package can do is plain: the text is its own translation, its language is
+// zh-Hans when it holds a CJK character and en otherwise, no OCR lines, a fixed recognition text.
 // Usage: server <port> <data folder>
 using System;
 using System.Collections.Generic;
@@ -21,8 +22,7 @@ namespace StubServer
         static string data;
         static string root;
         static readonly object gate = new object();
-        static readonly HashSet<string> codes = new HashSet<string>();
-        static int tracks;
+        static readonly Dictionary<string, string> codes = new Dictionary<string, string>();   //授权码 → 登录设备
 
         public static void Main(string[] args)
         {
@@ -68,20 +68,19 @@ namespace StubServer
 
             if (path.EndsWith("/oauth2/auth/code"))
             {
-                // 登录页：立即签发授权码并重定向到应用的回调地址
+                // 登录页：立即签发授权码并重定向到应用的回调地址；同一设备登录即同一帐号
                 string code = NewId();
-                lock (gate) codes.Add(code);
+                lock (gate) codes.Add(code, q["device_id"] ?? "");
                 ctx.Response.Redirect(q["redirect_uri"].TrimEnd('/') + "/?code=" + code + "&state=" + q["state"]);
                 ctx.Response.Close();
             }
             else if (path.EndsWith("/oauth2/token"))
             {
-                string code = Field(q, body, "code");
-                bool ok;
-                lock (gate) ok = code != null && codes.Remove(code);
-                if (!ok) { Json(ctx, 400, new JsonObject { ["error"] = "invalid_grant" }); return; }
-                string token = NewId();
-                lock (gate) File.AppendAllLines(Path.Combine(data, "tokens.txt"), new[] { token });
+                string code = Field(q, body, "code"), device = null, token = NewId();
+                lock (gate)
+                    if (code != null && codes.Remove(code, out device))
+                        File.AppendAllLines(Path.Combine(data, "tokens.txt"), new[] { token + " " + Md5(Encoding.UTF8.GetBytes(device)) });
+                if (device == null) { Json(ctx, 400, new JsonObject { ["error"] = "invalid_grant" }); return; }
                 Json(ctx, 200, new JsonObject
                 {
                     ["access_token"] = token,
@@ -92,13 +91,14 @@ namespace StubServer
             }
             else if (path.EndsWith("/user/profile"))
             {
-                bool ok = Known(q["token"]);
+                string user = User(q["token"]);
+                bool ok = user != null;
                 Json(ctx, 200, new JsonObject
                 {
                     ["result"] = ok ? "ok" : "error",
                     ["code"] = ok ? "0" : "401",
                     ["description"] = ok ? "" : "invalid token",
-                    ["data"] = ok ? new JsonObject { ["miliaoNick"] = "用户" + q["token"].Substring(0, 4), ["miliaoIcon"] = root + "/icon.png", ["unionId"] = q["token"] } : null,
+                    ["data"] = ok ? new JsonObject { ["miliaoNick"] = "用户" + user.Substring(0, 4), ["miliaoIcon"] = root + "/icon.png", ["unionId"] = user } : null,
                 });
             }
             else if (path.EndsWith("/icon.png"))
@@ -114,7 +114,7 @@ namespace StubServer
                 if (!Known(auth)) { Json(ctx, 200, Status("401", "unauthorized")); return; }
                 string text = (string)JsonNode.Parse(body)?["text"] ?? "";
                 var res = Status("200", "ok");
-                res["data"] = new JsonObject { ["result"] = text, ["language"] = "zh-Hans", ["prob"] = 1.0 };
+                res["data"] = new JsonObject { ["result"] = text, ["language"] = text.Any(c => c >= '\u2e80' && c <= '\u9fff') ? "zh-Hans" : "en", ["prob"] = 1.0 };
                 Json(ctx, 200, res);
             }
             else if (path.EndsWith("/vision/ocr/v1/general"))
@@ -149,9 +149,9 @@ namespace StubServer
             }
             else if (path.EndsWith("/track"))
             {
-                int n;
-                lock (gate) n = ++tracks;
-                Json(ctx, 200, new JsonObject { ["code"] = 1, ["count"] = n });
+                string line = JsonNode.Parse(body).ToJsonString();
+                lock (gate) File.AppendAllLines(Path.Combine(data, "track.log"), new[] { line });
+                Json(ctx, 200, new JsonObject { ["code"] = 1 });
             }
             else if (!Speech(ctx, path, q, raw, auth))
                 Send(ctx, 404, "text/plain", new byte[0]);
@@ -182,7 +182,7 @@ namespace StubServer
                 entry["fileName"] = file;
                 entry["fileVersion"] = best.v;
                 entry["filterReason"] = "";
-                entry["versionDescribe"] = File.Exists(html) ? File.ReadAllText(html) : "<html><body><p>" + best.v + "</p></body></html>";
+                entry["versionDescribe"] = File.Exists(html) ? File.ReadAllText(html).Trim() : "<html><body><p>" + best.v + "</p></body></html>";
                 entry["filterCode"] = "";
             }
             else
@@ -202,7 +202,7 @@ namespace StubServer
         {
             // 保存读 Err{error{code,msg}}（msg 本身是 JSON），列表读 code，删除找 "code":0
             if (!Known(auth)) { Json(ctx, 200, new JsonObject { ["code"] = 401, ["message"] = "unauthorized", ["error"] = new JsonObject { ["code"] = 401, ["msg"] = "{\"message\":\"unauthorized\"}" } }); return; }
-            string file = SkillsFile(auth);
+            string file = SkillsFile(User(auth));
             lock (gate)
             {
                 var skills = File.Exists(file) ? JsonNode.Parse(File.ReadAllText(file)).AsArray() : new JsonArray();
@@ -242,13 +242,14 @@ namespace StubServer
             }
         }
 
-        static string SkillsFile(string auth) => Path.Combine(data, "skills_" + Md5(Encoding.UTF8.GetBytes(Token(auth))) + ".json");
+        static string SkillsFile(string user) => Path.Combine(data, "skills_" + user + ".json");
 
         // 问法是某条训练计划的触发语时，该计划要执行的动作（randomPick 时随机取一条），否则 null
         static List<JsonNode> Plan(string auth, string query)
         {
-            if (!Known(auth) || query == null) return null;
-            string file = SkillsFile(auth);
+            string user = User(auth);
+            if (user == null || query == null) return null;
+            string file = SkillsFile(user);
             JsonNode skill;
             lock (gate)
                 skill = File.Exists(file) ? JsonNode.Parse(File.ReadAllText(file)).AsArray().FirstOrDefault(s => s["trigger"]["items"].AsArray()
@@ -259,17 +260,15 @@ namespace StubServer
         }
 
         // ---------------- helpers ----------------
-        static bool Known(string auth)
-        {
-            if (string.IsNullOrEmpty(auth)) return false;
-            string file = Path.Combine(data, "tokens.txt");
-            lock (gate) return File.Exists(file) && File.ReadAllLines(file).Any(t => t.Length > 0 && auth.Contains(t));
-        }
+        static bool Known(string auth) => User(auth) != null;
 
-        static string Token(string auth)
+        // tokens.txt 每行 "token 帐号"；auth 含某个已签发的 token 时返回其帐号，否则 null
+        static string User(string auth)
         {
             string file = Path.Combine(data, "tokens.txt");
-            lock (gate) return File.ReadAllLines(file).First(t => t.Length > 0 && auth.Contains(t));
+            if (string.IsNullOrEmpty(auth)) return null;
+            lock (gate)
+                return File.Exists(file) ? File.ReadAllLines(file).Select(l => l.Split(' ')).FirstOrDefault(t => t.Length == 2 && auth.Contains(t[0]))?[1] : null;
         }
 
         static string Field(System.Collections.Specialized.NameValueCollection q, string body, string name)
