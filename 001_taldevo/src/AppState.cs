@@ -102,7 +102,7 @@ namespace taldevo
 
         public static bool IsNet()
         {
-            return NetworkInterface.GetIsNetworkAvailable();
+            return HttpHelper.isNet();
         }
 
         /// <summary>

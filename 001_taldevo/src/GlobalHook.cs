@@ -140,13 +140,9 @@ namespace taldevo
             if (nCode >= 0 && isInitDone)
             {
                 int msg = (int)wParam;
-                if (GetEventType(msg) == MouseEventType.MouseDown)
+                if (GetEventType(msg) == MouseEventType.MouseDown && GetButton(msg) == MouseButtons.Left)
                 {
-                    if (GetButton(msg) == MouseButtons.Left)
-                    {
-                        App.radioEvent(8012, null);//点击别处隐藏面板：各面板要在界面线程（钩子所在线程）查看指针位置
-                    }
-                    onHookEvent?.Invoke(4016, new HookEvent { wParam = msg });
+                    App.radioEvent(8012, null);//点击别处隐藏面板：各面板要在界面线程（钩子所在线程）查看指针位置
                 }
                 else if (msg == WM_MOUSEMOVE)
                 {
