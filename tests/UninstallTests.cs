@@ -1,35 +1,32 @@
-using System.IO;
+using System.Collections.Generic;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace taldevo.Tests
 {
+    /// <summary>
+    /// 卸载程序（003）的升级提示中 Mono 能走到的部分（升级时的目录清理见 InstallerTests）
+    /// </summary>
     public class UninstallTests
     {
-        // appconfig.json as the tray app keeps it: the offered app update under versionInfo.appTo
-        const string conf = "{\"mouseConf\":{},\"versionInfo\":{\"appForm\":\"1.0.0.1\",\"appTo\":{\"code\":0,\"data\":[{\"versionName\":\"1.0.0.2\"," +
-            "\"url\":\"http://127.0.0.1:1/ota/app_1.0.0.2.pkres\",\"versionDescribe\":\"<p>a</p>\"}]},\"mouseTo\":null,\"isUpgreadReview\":false}}";
-
-        [Fact]
-        public void ReadsTheOfferedUpdateFromTheTrayAppsConfig()
+        static Uninstall.Config Read(Config conf)
         {
-            var c = JsonConvert.DeserializeObject<Uninstall.Config>(conf);
-            Assert.Equal("app_1.0.0.2.pkres", c.versionInfo.appTo.data[0].getUrlName());
-            Assert.Null(JsonConvert.DeserializeObject<Uninstall.Config>("{\"versionInfo\":{\"appTo\":null}}").versionInfo.appTo);
+            // 托盘程序按 ConfManager.WriteConf 写出 appconfig.json，卸载程序按 ReadConf 读
+            return JsonConvert.DeserializeObject<Uninstall.Config>(JObject.FromObject(conf).ToString());
         }
 
+        // 提示：托盘程序存进配置的新版本（J45）就是卸载程序读到的 appTo；早于 versionInfo 的配置启动时补上，没有新版本时 appTo 为空
         [Fact]
-        public void ClearDirEmptiesTheUnpackFolderButKeepsIt()
+        public void Prompt_ReadsTheOfferTheTrayAppSaved()
         {
-            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Directory.CreateDirectory(Path.Combine(dir, "a", "b"));
-            File.WriteAllText(Path.Combine(dir, "a", "b", "x.dll"), "x");
-            File.WriteAllText(Path.Combine(dir, "y.exe"), "y");
-            var removed = Uninstall.Utils.ClearDir(dir);
-            Assert.True(Directory.Exists(dir));
-            Assert.Empty(Directory.GetFileSystemEntries(dir));
-            Assert.Equal(4, removed.Count);
-            Directory.Delete(dir);
+            Config conf = JsonConvert.DeserializeObject<Config>("{\"deviceid\":\"d\"}");
+            Assert.True(conf.Check());
+            Assert.Null(Read(conf).versionInfo.appTo);
+            conf.versionInfo.setOtaMsg("1.0.0.1", new OtaMsg { data = new List<OtaData> { new OtaData { url = "http://h/ota/app_1.0.0.2.pkres", versionDescribe = "<p>a</p>" } } }, "PCapp_windows");
+            Uninstall.OtaData offer = Read(conf).versionInfo.appTo.data[0];
+            Assert.Equal("app_1.0.0.2.pkres", offer.getUrlName());
+            Assert.Equal("<p>a</p>", offer.versionDescribe);
         }
     }
 }
