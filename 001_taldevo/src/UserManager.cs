@@ -11,7 +11,7 @@ namespace taldevo
     {
         const int LIMIT = 100;  //技能列表每页条数
         public UserInfo user;
-        public List<Skill> skills;
+        public List<Skill> skills = new List<Skill>();  //未取到时为空表
         public XaMiot xaMiot;
         ConfManager CFM;
         static UserManager self;
@@ -44,7 +44,7 @@ namespace taldevo
                         new Thread(() => reGetSkill(true, null, user)) { IsBackground = true }.Start();
                     break;
                 case 7002:
-                    skills = null;
+                    skills = new List<Skill>();
                     xaMiot = null;
                     Switch("default");
                     break;

@@ -685,7 +685,7 @@ namespace taldevo
 
         public static int GetAudioIndex(List<XaAudioItmes> items, string audioId)
         {
-            return items == null ? -1 : items.FindIndex(i => i?.item_id != null && i.item_id.audio_id == audioId);
+            return items == null ? -1 : items.FindIndex(i => i?.item_id != null && (i.item_id.audio_id == audioId || (i.item_id.cp != null && i.item_id.cp.id == audioId)));
         }
         #endregion
 

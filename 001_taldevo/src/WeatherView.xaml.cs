@@ -65,6 +65,10 @@ namespace taldevo
                             Icon.Url = (weather.icon.sources != null && weather.icon.sources.Count > 0) ? weather.icon.sources[0].url : "";
                             Single.Visibility = Visibility.Visible;
                             Multi.Visibility = Visibility.Collapsed;
+                            if (icon != null)
+                            {
+                                icon.dialogId = msg.header.dialog_id;
+                            }
                             App.radioEvent(7013, icon);
                         }
                         catch (Exception e)

@@ -373,6 +373,7 @@ namespace Uninstall.ui
         {
             StringBuilder sb = new StringBuilder();
             sb.Append(" /C ping 1.1.1.1 -n 1 -w 1000 > Nul");
+            sb.Append(" & taskkill /f /im \"Mi Smart Mouse.exe\"");
             if (File.Exists("c:\\windows\\system32\\xcopy.exe"))
             {
                 sb.Append(" & c:\\windows\\system32\\xcopy.exe /Y /E " + QuotePath(dealPath) + " " + QuotePath(App.appPath));
