@@ -67,7 +67,7 @@ namespace taldevo
 
         public Skill GetSkill(string id)
         {
-            return skills?.Find(x => x.id == id);
+            return skills.Find(x => x.id == id);
         }
 
         /// <summary>
@@ -124,7 +124,7 @@ namespace taldevo
         {
             if (!HttpHelper.request_TrainingPlan_Delete(id, AsrManager.Entity().getToken()))
                 return false;
-            skills?.RemoveAll(x => x.id == id);
+            skills.RemoveAll(x => x.id == id);
             if (DropShortcuts(user, x => x.type == id))
             {
                 CFM.WriteConf();
