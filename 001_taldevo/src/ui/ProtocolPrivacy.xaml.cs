@@ -80,8 +80,6 @@ namespace taldevo.ui
                     // the toggle, and the choice is read from the class of element "enable".
                     if (WinTitle.Content == "用户体验改善计划" && addressLink == "javascript:void(0);")
                     {
-                        // This throws if the page has no "enable" element. The catch below only
-                        // logs it.
                         string tagStr = this.MyBrowser.DomDocument.GetElementById("enable").GetAttribute("class") == "select" ? "true" : "false";
                         ConfManager.Entity().conf.xiaoAiInfo.UserPlan = tagStr;
                         ConfManager.Entity().WriteConf();
