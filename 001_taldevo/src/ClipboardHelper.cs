@@ -66,8 +66,13 @@ namespace taldevo
         }
         public static void Clear()
         {
-            // Retries at once, with no delay, until the clipboard can be opened.
-            if (!OpenClipboard(IntPtr.Zero)) { Clear(); return; };
+            // Retries up to three times, 80 ms apart, until the clipboard can be opened.
+            int attempts = 0;
+            while (!OpenClipboard(IntPtr.Zero))
+            {
+                if (++attempts >= 3) return;
+                Thread.Sleep(80);
+            }
             EmptyClipboard();
             CloseClipboard();
         }
