@@ -224,9 +224,12 @@ namespace taldevo
                     fs.Dispose();
                 }
                 catch { }
-                // If the write fails, the in-memory conf is reset to defaults and its unsaved
-                // values are lost.
-                initDefConf();
+                // If the write fails, the in-memory conf is kept; defaults are used only when
+                // there is no conf at all.
+                if (this.conf == null)
+                {
+                    initDefConf();
+                }
                 App.Debug("[WHITE]" + e.Message + "\n" + e.StackTrace + "\n");
             }
         }
