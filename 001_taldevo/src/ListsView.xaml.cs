@@ -38,8 +38,8 @@ namespace taldevo {
                     // source URL; hasSkill is also what allows the description check on the
                     // picture layout further down.
                     if (payload.skill_icon != null
-                         && !"" .Equals(payload.skill_icon.description)
-                         && payload.skill_icon.sources.Count > 0
+                         && !String.IsNullOrEmpty(payload.skill_icon.description)
+                         && payload.skill_icon.sources != null && payload.skill_icon.sources.Count > 0
                          && !"".Equals(payload.skill_icon.sources[0].url)) {
                         hasSkill=true;
                         // The dialog id is put on the icon before event 7013 is raised, so the
@@ -98,7 +98,7 @@ namespace taldevo {
                         // Same rule for the body text, with a limit of 30 characters.
                         it.V = text.Length > 30 && count ? text.Substring(0, 30) + "..." : text;
                         if (this.payload.items[i].skill_icon != null 
-                            && !"".Equals(this.payload.items[i].skill_icon.description)) {
+                            && !String.IsNullOrEmpty(this.payload.items[i].skill_icon.description)) {
                             it.V2 = this.payload.items[i].skill_icon.description.Replace("[]","");
                             it.Visibility2 = System.Windows.Visibility.Visible;
                         } else {
