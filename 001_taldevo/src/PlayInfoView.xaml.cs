@@ -40,8 +40,8 @@ namespace taldevo {
             this.Unloaded += PlayInfoView_Unloaded;
             this.Loaded += PlayInfoView_Loaded;
             this.LostKeyboardFocus += Main_LostKeyboardFocus;
-            // The handler is attached here and also in Loaded, while Unloaded detaches it once, so
-            // after a load it may be registered twice and fire twice for each event.
+            // The handler is attached here and again in Loaded, which detaches it first, so it
+            // stays registered once until Unloaded detaches it.
             App.onRadioBroadcast += onEvent;
         }
 
@@ -85,6 +85,7 @@ namespace taldevo {
         }
 
         private void PlayInfoView_Loaded(object sender, RoutedEventArgs e) {
+            App.onRadioBroadcast -= onEvent;
             App.onRadioBroadcast += onEvent;
         }
 
