@@ -48,7 +48,7 @@ namespace taldevo
                     // Matches when the event's audio id, or its cp id, equals this card's audio
                     // id. Every card is reset just above, so only the matching card stays checked
                     // and loading.
-                    if ((played.item_id.audio_id == item.audio_id || (played.item_id?.cp != null && played.item_id.cp.id == item.audio_id)))
+                    if (played.item_id != null && (played.item_id.audio_id == item.audio_id || (played.item_id.cp != null && played.item_id.cp.id == item.audio_id)))
                     {
                         CheckedPlay(true);
                         Loading("run");
@@ -66,7 +66,7 @@ namespace taldevo
                         if (paused.play_index == 0)
                         {
                             EnabledPlay(true);
-                            if ((paused.item_id.audio_id == item.audio_id || (paused.item_id?.cp != null && paused.item_id.cp.id == item.audio_id)))
+                            if (paused.item_id != null && (paused.item_id.audio_id == item.audio_id || (paused.item_id.cp != null && paused.item_id.cp.id == item.audio_id)))
                             {
                                 CheckedPlay(true);
                                 item.play_index = paused.play_index;
