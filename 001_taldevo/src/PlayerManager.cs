@@ -524,7 +524,10 @@ namespace taldevo
                         }
                         try
                         {
-                            myQ.Enqueue(pcm);
+                            lock (myQ)
+                            {
+                                myQ.Enqueue(pcm);
+                            }
                         }
                         catch (Exception ex)
                         {
@@ -547,13 +550,19 @@ namespace taldevo
                         {//播放器缓存没被消耗完跳过
                             Thread.Sleep(10);
                         }
-                        if (myQ.Count > 0)
+                        byte[] buf = null;
+                        bool end = false;
+                        lock (myQ)
                         {
-                            byte[] buf = myQ.Dequeue();
+                            if (myQ.Count > 0) buf = myQ.Dequeue();
+                            else end = re < 0;
+                        }
+                        if (buf != null)
+                        {
                             //更新缓存
                             pcmP.AddSamples(buf, 0, buf.Length);
                         }
-                        else if (re < 0) break;
+                        else if (end) break;
                         else Thread.Sleep(10);
                     }
                 } while (playState == PlayerManager.PSTATE.PLAY_PAUSE);
@@ -581,6 +590,7 @@ namespace taldevo
         private void closeFFmageThred()
         {
             playState = PlayerManager.PSTATE.PLAY_STOP;
+            player.Stop();
             while (isReading) { Thread.Sleep(10); }
             closeFFmage();
         }
