@@ -166,6 +166,7 @@ namespace taldevo
                 if (!exepath && !namecheck)
                 {
                     savePlan();
+                    return;
                 }
             }
             else
@@ -228,6 +229,7 @@ namespace taldevo
                     if (result == "success")
                     {
                         this.HideMain();
+                        SubmitBtn.IsEnabled = true;
                     }
                     else
                     {
