@@ -55,6 +55,9 @@ namespace taldevo
         [DllImport("kernel32.dll")]
         public static extern UIntPtr GlobalSize(IntPtr hMem);
 
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         [DllImport("GdiPlus.dll", CharSet = CharSet.Unicode, ExactSpelling = true)]
         private static extern int GdipCreateBitmapFromGdiDib(IntPtr pBIH, IntPtr pPix, out IntPtr pBitmap);
         private ShortcutWindow father;
@@ -176,7 +179,18 @@ namespace taldevo
                         }
                         else if (format.Contains(DataFormats.Bitmap))//image
                         {
-                            BitmapSource image = Imaging.CreateBitmapSourceFromHBitmap(((Bitmap)iData.GetData(System.Windows.Forms.DataFormats.Bitmap)).GetHbitmap(), IntPtr.Zero, System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                            Bitmap bmp = (Bitmap)iData.GetData(System.Windows.Forms.DataFormats.Bitmap);
+                            IntPtr hBitmap = bmp.GetHbitmap();
+                            BitmapSource image;
+                            try
+                            {
+                                image = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                            }
+                            finally
+                            {
+                                DeleteObject(hBitmap);
+                                bmp.Dispose();
+                            }
 
                             MemoryStream stream = new MemoryStream();
                             PngBitmapEncoder encoder = new PngBitmapEncoder();
@@ -212,7 +226,18 @@ namespace taldevo
                         {
                             // The raw DIB is only used when no Bitmap format is offered.
                             MemoryStream mss = iData.GetData("DeviceIndependentBitmap") as System.IO.MemoryStream;
-                            BitmapSource image = Imaging.CreateBitmapSourceFromHBitmap(CF_DIBV5ToBitmap(mss.ToArray()).GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                            Bitmap bmp = CF_DIBV5ToBitmap(mss.ToArray());
+                            IntPtr hBitmap = bmp.GetHbitmap();
+                            BitmapSource image;
+                            try
+                            {
+                                image = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                            }
+                            finally
+                            {
+                                DeleteObject(hBitmap);
+                                bmp.Dispose();
+                            }
                             MemoryStream stream = new MemoryStream();
                             PngBitmapEncoder encoder = new PngBitmapEncoder();
                             encoder.Frames.Add(BitmapFrame.Create(image));
@@ -401,7 +426,10 @@ namespace taldevo
                 sw.Close();
                 // The panel is hidden before Ctrl+V is sent, so the keystroke is not aimed at it.
                 HideMain();
-                IsCutting = false;
+                this.Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new ThreadStart(delegate
+                {
+                    IsCutting = false;
+                }));
                 InputUtil.SendKeys(new Keys[] { Keys.ControlKey, Keys.V });
                 return;
             }
@@ -823,7 +851,9 @@ namespace taldevo
                         -(int)(header.bV5SizeImage / header.bV5Height),
                         PixelFormat.Format24bppRgb,
                         new IntPtr(hbitmap_data.AddrOfPinnedObject().ToInt32() + (int)(header.bV5Size) + ((int)(header.bV5Height) - 1) * (int)(header.bV5SizeImage / header.bV5Height)));
-                return tk;
+                Bitmap copy = new Bitmap(tk);
+                tk.Dispose();
+                return copy;
             }
             finally
             {
