@@ -828,7 +828,7 @@ namespace taldevo
                     {
                         // Picks the screen under the cursor and centres the window on it, then
                         // clamps it with the same margins as DragWindow.
-                        if (point.X / Scale >= screen.Bounds.X && point.X / Scale < screen.Bounds.Right && point.Y / Scale >= screen.Bounds.Y && point.Y < screen.Bounds.Bottom)
+                        if (point.X >= screen.Bounds.X && point.X < screen.Bounds.Right && point.Y >= screen.Bounds.Y && point.Y < screen.Bounds.Bottom)
                         {
                             Left = point.X / Scale - 0.5 * Width;
                             Top = point.Y / Scale - 0.5 * Height;
