@@ -925,6 +925,7 @@ namespace taldevo
             if (!isShow)
                 return;
             if (skillIcon == null || skillIcon.description == "百度百科" || skillIcon.description == "百科名医" || skillIcon.description == "百科医生" ||
+                (skillIcon.description != "" && (skillIcon.sources == null || skillIcon.sources.Count == 0)) ||
                 (skillIcon.sources != null && skillIcon.sources.Count > 0 && (skillIcon.sources[0].url.Contains("baidu.png") ||
                 skillIcon.sources[0].url.Contains("baike.png") || skillIcon.sources[0].url == "")))
             {
@@ -932,7 +933,7 @@ namespace taldevo
             }
             isPersonalize = skillIcon.description == "";
             // Only reads sources[0] when the description is non-empty. A null or empty sources
-            // list in that case throws.
+            // list in that case has already returned above.
             string imgUrl = isPersonalize ? "" : skillIcon.sources[0].url;
             window.Icon.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new ThreadStart(delegate
             {
