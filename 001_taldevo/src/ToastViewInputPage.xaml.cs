@@ -24,6 +24,8 @@ namespace taldevo
         private BlockingCollection<XaInput> datablk;
         public bool isCustomKey = false;
         private string tmpText = "";
+        private int showSession = 0;
+        private int hintSession = 0;
 
         public ToastViewInputPage(ToastViewMainWindow father,System.Windows.Controls.Primitives.Popup popup)
         {
@@ -115,6 +117,7 @@ namespace taldevo
                   // Resets the diff state so the first result of a new session is typed without
                   // deleting anything.
                   tmpText = "";
+                  showSession++;
                   isShow = true;
                   setTransType();
                   setThink("run");
@@ -177,6 +180,7 @@ namespace taldevo
                     // Each error hint restarts the countdown and starts another RunToStop thread.
                     // Earlier threads share the same counter, so they finish early too.
                     showTime = 200;
+                    hintSession = showSession;
                     new Thread(RunToStop).Start();
                 })
             );
@@ -249,6 +253,7 @@ namespace taldevo
 
         private void RunToStop()
         {
+            int session = hintSession;
             if (isShow == false)
             {
                 return;
@@ -259,7 +264,7 @@ namespace taldevo
             {
                 Thread.Sleep(min);
             }
-            if(showTime <= 0)
+            if(showTime <= 0 && session == showSession)
             {
                 HideMain(true);
             }
