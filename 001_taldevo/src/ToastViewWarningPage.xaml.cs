@@ -54,7 +54,7 @@ namespace taldevo
             this.DM = DeviceManager.Entity();
             InitializeComponent();
             App.onRadioBroadcast += new App.OnRadioBroadcast(OnEvent);
-            new Thread(new ThreadStart(RunToStop)).Start();
+            new Thread(new ThreadStart(RunToStop)) { IsBackground = true }.Start();
             this.SizeChanged += new System.Windows.SizeChangedEventHandler(this.ToastViewWarning_SizeChanged);
         }
 
