@@ -317,9 +317,7 @@ namespace taldevo
                                 D_NowMainTitle.Text = titleMap["CURRENT_HORIZONTAL"];
                                 D_Current.Text = weather.current_temperature + "°";
                                 string temp = "";
-                                // Only null is excluded here; an empty AQI string still reaches
-                                // Int32.Parse and throws.
-                                if (weather.aqi != null)
+                                if (!string.IsNullOrEmpty(weather.aqi))
                                 {
                                     temp = " " + Utils.getAqi(1, Int32.Parse(weather.aqi));
                                 }
@@ -358,9 +356,9 @@ namespace taldevo
                                     ((TextBlock)grid2.Children[3]).Text = Utils.getSpeed(item.wind.speed.from);
                                     Grid aqi = (Grid)grid2.Children[4];
                                     TextBlock textBlock = (TextBlock)aqi.Children[1];
-                                    // A null AQI leaves the text empty, and the check below
+                                    // A null or empty AQI leaves the text empty, and the check below
                                     // collapses that day's badge.
-                                    textBlock.Text = item.aqi == null ? "" : Utils.getAqi(2, Int32.Parse(item.aqi));
+                                    textBlock.Text = string.IsNullOrEmpty(item.aqi) ? "" : Utils.getAqi(2, Int32.Parse(item.aqi));
                                     if ("" == textBlock.Text)
                                     {
                                         aqi.Visibility = Visibility.Collapsed;
@@ -403,7 +401,7 @@ namespace taldevo
                                     ((TextBlock)gridSpeed.Children[1]).Text = Utils.getSpeed(item.wind.speed.current);
                                     Grid aqi = (Grid)grid.Children[4];
                                     TextBlock textBlock = (TextBlock)aqi.Children[1];
-                                    textBlock.Text = item.aqi == null ? "" : Utils.getAqi(2, Int32.Parse(item.aqi));
+                                    textBlock.Text = string.IsNullOrEmpty(item.aqi) ? "" : Utils.getAqi(2, Int32.Parse(item.aqi));
                                     if (textBlock.Text == "")
                                     {
                                         aqi.Visibility = Visibility.Collapsed;
