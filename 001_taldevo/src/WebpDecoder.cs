@@ -44,6 +44,8 @@ namespace taldevo
                 NativeMethods.WebPDemuxReleaseIterator(iterPtr);
             }
 
+            NativeMethods.WebPDemuxDelete(demuxer);
+
             Marshal.FreeHGlobal(iterPtr);
             iterPtr = IntPtr.Zero;
 

@@ -115,6 +115,11 @@ namespace Imazen.WebP
         {
             ((WebPIterator*)iter)->fragment.Dispose();
         }
+
+        /// <summary>解复用器就是调用方的 WebPData，本身不占内存，这里无可释放；WebPData 由调用方释放</summary>
+        public static void WebPDemuxDelete(IntPtr dmux)
+        {
+        }
     }
 
     public class SimpleDecoder
