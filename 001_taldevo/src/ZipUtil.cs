@@ -70,6 +70,7 @@ namespace taldevo
                     if (!Directory.Exists(fileInfo))
                     {
                         //源目录不存在
+                        ZipStream.Close();
                         return false;
                     }
 
