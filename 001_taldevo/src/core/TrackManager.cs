@@ -32,7 +32,7 @@ namespace taldevo.core
             // The queue must exist before the consumer thread starts, since DataHandle reads it at
             // once.
             datablk = new BlockingCollection<Poster>();
-            new Thread(DataHandle).Start();
+            new Thread(DataHandle) { IsBackground = true }.Start();
             AM = asrManager;
             DM = DeviceManager.Entity();
             AS = AppState.Entity();
@@ -65,7 +65,7 @@ namespace taldevo.core
                     Start_TimeStamp = Utils.TimeStamp();
                     break;
                 case 9112:
-                    if (Start_TimeStamp == 0 && Dialog_ID != "")
+                    if (Start_TimeStamp == 0)
                         return;
                     poster = new Poster("duration", "miai_mouse_asr", "calculate_count");
                     poster.event_params.extend_json = new Extend("小爱鼠标请求asr功能的耗时", Utils.TimeStamp() - Start_TimeStamp);
@@ -75,7 +75,7 @@ namespace taldevo.core
                     Dialog_ID = "";
                     break;
                 case 9120:
-                    if (Start_TimeStamp == 0 && Dialog_ID != "")
+                    if (Start_TimeStamp == 0)
                         return;
                     poster = new Poster("duration", "miai_mouse_nlp", "calculate_count");
                     poster.event_params.extend_json = new Extend("小爱鼠标请求nlp功能的耗时", Utils.TimeStamp() - Start_TimeStamp);
