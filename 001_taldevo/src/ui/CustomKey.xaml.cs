@@ -67,8 +67,6 @@ namespace taldevo.ui
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            GH.onHookEvent -= GH_KeyEvent;
-
             // If the field does not have focus, the window closes. Otherwise isShow decides, which
             // CloseWin clears.
             if (!canpress)
@@ -76,7 +74,10 @@ namespace taldevo.ui
                 isShow = false ;
             }
             if (!isShow)
+            {
+                GH.onHookEvent -= GH_KeyEvent;
                 e.Cancel = false;
+            }
             else
                 e.Cancel = true;
         }
