@@ -369,9 +369,9 @@ namespace taldevo.ui
             }
             string DirPath = CurrentPath + "log";
 
-            // This throws when the log folder does not exist. The call runs on the worker thread,
+            // A missing log folder gives an empty list. The call runs on the worker thread,
             // before anything is zipped or uploaded.
-            string[] LogDirList = Directory.GetFileSystemEntries(DirPath);
+            string[] LogDirList = Directory.Exists(DirPath) ? Directory.GetFileSystemEntries(DirPath) : new string[0];
             int year = DateTime.Now.Year;
 
             int mon = DateTime.Now.Month;
