@@ -138,6 +138,8 @@ namespace taldevo.ui
                         // The selected text is mapped through SET.transLan because trans_out's
                         // indices don't line up with SET.transShort.
                         conf.tTransTo = SET.transShort[SET.GetIndex(SET.transLan, (String)comboBox.SelectedItem)];
+                        // Keep the backup in step with the chosen target, except for the single-entry list.
+                        if (SET.transFromLan[trans_in.SelectedIndex] != "英语" && SET.transFromLan[trans_in.SelectedIndex] != "日语") { tTransTobak = conf.tTransTo; }
                     }
                     break;
             }
