@@ -833,6 +833,7 @@ namespace taldevo.ui
                 }
                 catch
                 {
+                    return false;
                 }
                 byte[] buffer = new byte[1024];
                 int readLen = 0;
