@@ -872,6 +872,8 @@ namespace taldevo.ui.prtsc
                     }
                     HideMain();
                 }) { IsBackground = true }.Start();
+            } else {
+                canEdit = true;
             }
         }
 
