@@ -26,6 +26,7 @@ namespace taldevo.ui.prtsc
             if (!HasChild()) return;
             // Commands are undone newest first; each undo consumes its entry, so there is no redo.
             CmdInfo cmd = UndoStack.Pop();
+            LastCmd = HasChild() ? UndoStack.Peek() : null;
             App.Debug("Undo：" + cmd.Cmd.ToString() + "-" + cmd.Name?.ToString() + "-" + cmd.Father?.ToString());
             switch (cmd.Cmd)
             {
