@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -189,7 +190,7 @@ namespace taldevo.ui.prtsc.view
             if (movePath == null)
                 return;
 
-            string line = (movePath.Content as System.Windows.Shapes.Path).Data.ToString();
+            string line = (movePath.Content as System.Windows.Shapes.Path).Data.ToString(CultureInfo.InvariantCulture);
 
             line = line.Replace("M", "");
 
@@ -197,8 +198,8 @@ namespace taldevo.ui.prtsc.view
             string[] d1 = s1[0].Split(',');
             string[] d2 = s1[3].Split(',');
 
-            start = new Point(double.Parse(d1[0]), double.Parse(d1[1]));
-            end = new Point(double.Parse(d2[0]), double.Parse(d2[1]));
+            start = new Point(double.Parse(d1[0], CultureInfo.InvariantCulture), double.Parse(d1[1], CultureInfo.InvariantCulture));
+            end = new Point(double.Parse(d2[0], CultureInfo.InvariantCulture), double.Parse(d2[1], CultureInfo.InvariantCulture));
         }
 
         /// <summary>
