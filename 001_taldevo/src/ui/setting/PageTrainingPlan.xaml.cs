@@ -92,6 +92,7 @@ namespace taldevo.ui.setting
                     // After this the page no longer receives broadcasts, but the shared instance
                     // returned by Entity stays in place.
                     App.onRadioBroadcast -= onEvent;
+                    isRun = false;
                     if (popupWindow != null)
                     {
                         popupWindow.Close();
@@ -461,6 +462,7 @@ namespace taldevo.ui.setting
                     {
                         if (AsrManager.Entity().isLogin)
                         {
+                            isRun = false;
                             PlanBtn.IsEnabled = true;
                             LoadingPlan.Visibility = Visibility.Collapsed;
 
@@ -755,8 +757,10 @@ namespace taldevo.ui.setting
                                     DispatcherPriority.Normal,
                                     new ThreadStart(() =>
                                     {
+                                        popupWindow.HideMain();
                                         Red_Message_TextBlock.Text = "删除失败，请重新提交！";
                                         Red_Message_Popup.IsOpen = true;
+                                        CloseRedMessageLater();
                                     }));
                             }
                         }
@@ -766,8 +770,10 @@ namespace taldevo.ui.setting
                                       DispatcherPriority.Normal,
                                       new ThreadStart(() =>
                                       {
+                                        popupWindow.HideMain();
                                         Red_Message_TextBlock.Text = "网络异常，请检查网络！";
                                         Red_Message_Popup.IsOpen = true;
+                                        CloseRedMessageLater();
                                       }));
                         }
 
@@ -809,8 +815,22 @@ namespace taldevo.ui.setting
                 ShortcutName.InputTextBox.Tag = "names";
             }
         }
+        private void CloseRedMessageLater()
+        {
+            new Thread(new ThreadStart(() => {
+                Thread.Sleep(2500);
+                this.Dispatcher.Invoke(
+                    DispatcherPriority.Normal,
+                    new ThreadStart(() =>
+                    {
+                        Red_Message_Popup.IsOpen = false;
+                    }));
+            })) { IsBackground = true }.Start();
+        }
         private void AngleRunderSwitch()
         {
+            if (isRun)
+                return;
             isRun = true;
             new Thread(new ThreadStart(() => {
                 while (isRun)
