@@ -55,7 +55,7 @@ namespace taldevo
         {
             long cnt = 0;
             var fs = getFile();
-            while ((fs!=null) && (!datablk.IsAddingCompleted))
+            while ((fs!=null) && (!datablk.IsCompleted))
             {
                 string data;
                 // Waiting at most 2000 ms means a null result marks an idle period. The stream is
@@ -85,6 +85,11 @@ namespace taldevo
                         var b = System.Text.Encoding.UTF8.GetBytes(data);
                         fs.Write(b, 0, b.Length);
                         isNew = true;
+                        if (datablk.Count == 0)
+                        {
+                            fs.Flush();
+                            isNew = false;
+                        }
                         // cnt starts at zero for each opened stream, so it counts the bytes
                         // written by this stream, not the size of a file it appended to.
                         cnt += b.Length;
@@ -122,6 +127,7 @@ namespace taldevo
             {
 
             }
+            isRealse = true;
             try
             {
                 datablk.Dispose();
@@ -138,11 +144,11 @@ namespace taldevo
             if (!isRealse)
                 if(!datablk.IsAddingCompleted)
                     datablk.Add(getTitle("Exception", msg));
-            // Exception returns only after the writer has reached an idle timeout and flushed, so
-            // the message is on disk when the call returns.
+            // Exception returns only after the writer has flushed or stopped, so the message is on
+            // disk when the call returns.
             isNew = true;
             Thread.Sleep(200);
-            while (isNew)
+            while (isNew && !isRealse)
                 Thread.Sleep(10);
         }
 
