@@ -208,7 +208,7 @@ namespace Uninstall.ui
                 else
                 {
                     btn_import.Visibility = Visibility.Visible;
-                    btn_import.Tag = "6";
+                    btn_import.Tag = "7";
                 }
 
             }));
