@@ -352,10 +352,13 @@ namespace taldevo.ui.shortcut
                                     {
                                         MemoryStream data = iData.GetData("DeviceIndependentBitmap") as MemoryStream;
                                         // The DIB bytes are turned into a GDI bitmap and then into
-                                        // a BitmapSource. The HBITMAP from GetHbitmap is not
-                                        // released here.
-                                        BitmapSource img = Imaging.CreateBitmapSourceFromHBitmap(CF_DIBV5ToBitmap(data.ToArray()).GetHbitmap(),
+                                        // a BitmapSource; the HBITMAP and the Bitmap are released after.
+                                        Bitmap bmp = CF_DIBV5ToBitmap(data.ToArray());
+                                        IntPtr hBitmap = bmp.GetHbitmap();
+                                        BitmapSource img = Imaging.CreateBitmapSourceFromHBitmap(hBitmap,
                                             IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                                        DeleteObject(hBitmap);
+                                        bmp.Dispose();
                                         MemoryStream ms = new MemoryStream();
                                         PngBitmapEncoder encoder = new PngBitmapEncoder();
                                         encoder.Frames.Add(BitmapFrame.Create(img)); encoder.Save(ms);
@@ -555,8 +558,11 @@ namespace taldevo.ui.shortcut
                 // that had focus before. This runs even if loading the entry failed.
                 HideMain();
                 InputUtil.SendKeys(System.Windows.Forms.Keys.ControlKey, System.Windows.Forms.Keys.V);
-                
-                isCutting = false;
+                // Cleared once the posted clipboard update for this write has been handled.
+                this.Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new ThreadStart(delegate
+                {
+                    isCutting = false;
+                }));
             }
         }
 
@@ -736,6 +742,9 @@ namespace taldevo.ui.shortcut
         [DllImport("user32.dll")]
         static extern bool CloseClipboard();
 
+        [DllImport("gdi32.dll")]
+        static extern bool DeleteObject(IntPtr hObject);
+
         [DllImport("kernel32.dll")]
         public static extern UIntPtr GlobalSize(IntPtr hMem);
 
@@ -894,12 +903,14 @@ namespace taldevo.ui.shortcut
         {
             GCHandle pinnedObject = GCHandle.Alloc(data, GCHandleType.Pinned);
             BITMAPV5HEADER header = (BITMAPV5HEADER)Marshal.PtrToStructure(pinnedObject.AddrOfPinnedObject(), typeof(BITMAPV5HEADER));
-            Bitmap result = new Bitmap(header.bV5Width, header.bV5Height, -(int)(header.bV5SizeImage / header.bV5Height),
+            Bitmap tk = new Bitmap(header.bV5Width, header.bV5Height, -(int)(header.bV5SizeImage / header.bV5Height),
                 System.Drawing.Imaging.PixelFormat.Format24bppRgb,
                 new IntPtr(pinnedObject.AddrOfPinnedObject().ToInt32() + (int)header.bV5Size + (header.bV5Height - 1)
                 * (int)(header.bV5SizeImage / header.bV5Height)));
-            // The pin is released while the Bitmap still points into data, so the pixels must be
-            // copied before the GC can move the array.
+            // The pixels are copied out before the pin is released, so the result does not point
+            // into data once the GC may move the array.
+            Bitmap result = new Bitmap(tk);
+            tk.Dispose();
             pinnedObject.Free();
             return result;
         }
