@@ -3,6 +3,7 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
@@ -439,15 +440,15 @@ namespace taldevo.ui.prtsc
                                 // The path markup is split into coordinate pairs. For arrows only
                                 // the pair at index 3 is kept, and a fresh arrow is built from the
                                 // origin to it at the new thickness.
-                                string[] all = geo.ToString().Replace("M", "").Split(' ', 'L');
+                                string[] all = geo.ToString(CultureInfo.InvariantCulture).Replace("M", "").Split(' ', 'L');
                                 if (temp.Tool == Tool.Arrow) {
                                     string[] pos = all[3].Split(',');
                                     pts = ToolBase.Self.CreateArrow(new Point(0, 0),
-                                        new Point(double.Parse(pos[0]), double.Parse(pos[1])));
+                                        new Point(double.Parse(pos[0], CultureInfo.InvariantCulture), double.Parse(pos[1], CultureInfo.InvariantCulture)));
                                 } else {
                                     for (int i = 0; i < all.Length; i++) {
                                         string[] pos = all[i].Split(',');
-                                        pts.Add(new Point(double.Parse(pos[0]), double.Parse(pos[1])));
+                                        pts.Add(new Point(double.Parse(pos[0], CultureInfo.InvariantCulture), double.Parse(pos[1], CultureInfo.InvariantCulture)));
                                     }
                                 }
                                 using (StreamGeometryContext context = g.Open()) {

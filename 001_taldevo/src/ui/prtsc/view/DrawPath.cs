@@ -1,5 +1,6 @@
 using taldevo.ui.prtsc;
 using System;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -144,11 +145,11 @@ namespace taldevo.ui.prtsc.view
             end = new Point(0, 0);
             if (Tool != Tool.Arrow)
                 return;
-            var strs = ((Path)Content).Data.ToString().Replace("M", "").Split(new char[] { ' ', 'L' });
+            var strs = ((Path)Content).Data.ToString(CultureInfo.InvariantCulture).Replace("M", "").Split(new char[] { ' ', 'L' });
             var startStr = strs[startIndex].Split(',');
             var endStr = strs[endIndex].Split(',');
-            start = new Point(double.Parse(startStr[0]), double.Parse(startStr[1]));
-            end = new Point(double.Parse(endStr[0]), double.Parse(endStr[1]));
+            start = new Point(double.Parse(startStr[0], CultureInfo.InvariantCulture), double.Parse(startStr[1], CultureInfo.InvariantCulture));
+            end = new Point(double.Parse(endStr[0], CultureInfo.InvariantCulture), double.Parse(endStr[1], CultureInfo.InvariantCulture));
         }
         public static readonly DependencyProperty IsSelectedProperty
                   = DependencyProperty.Register("IsSelected",
