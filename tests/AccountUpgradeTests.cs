@@ -8,13 +8,13 @@ using Xunit;
 namespace taldevo.Tests
 {
     /// <summary>
-    /// 账号、反馈与升级（J37–J46）中 Mono 能走到的部分
+    /// 账号、反馈与升级中 Mono 能走到的部分
     /// </summary>
     public class AccountUpgradeTests
     {
-        // J37：昵称用设备 id 做成的密钥加密保存；密钥不对或内容损坏时读不出昵称
+        // 昵称用设备 id 做成的密钥加密保存；密钥不对或内容损坏时读不出昵称
         [Fact]
-        public void J37_NicknameIsKeptEncrypted()
+        public void NicknameIsKeptEncrypted()
         {
             const string key = "KEY_PREFIX_PLACEHOLDER_A1B2C3D4E5F6_KEY_SALT_PLACEHOLDER";
             string enc = Utils.EncryptAES("小米用户_Nick", key);
@@ -24,9 +24,9 @@ namespace taldevo.Tests
             Assert.Equal("", Utils.DecryptAES("not base64!", key));
         }
 
-        // J37：换来的 token 存入 token.json，启动时恢复；被拒绝的应答不写文件，损坏的文件不恢复
+        // 换来的 token 存入 token.json，启动时恢复；被拒绝的应答不写文件，损坏的文件不恢复
         [Fact]
-        public void J37_TokenIsKeptAndRestored()
+        public void TokenIsKeptAndRestored()
         {
             string path = Path.Combine(Path.GetTempPath(), "asr_token_" + Guid.NewGuid().ToString("N") + ".json");
             try
@@ -47,9 +47,9 @@ namespace taldevo.Tests
             }
         }
 
-        // J37：getToken 的字符串能按 HttpHelper.userInfo / Load_Miot_List 的做法还原成 XaToken
+        // getToken 的字符串能按 HttpHelper.userInfo / Load_Miot_List 的做法还原成 XaToken
         [Fact]
-        public void J37_TokenStringComesBackTheWayHttpHelperRebuildsIt()
+        public void TokenStringComesBackTheWayHttpHelperRebuildsIt()
         {
             string s = AsrManager.TokenString(new XaToken { app_id = "7", scope_data = "1", access_token = "abc" });
             string json = "{\"" + s.Replace(":", "\":\"").Replace(",", "\",\"").Replace(" ", "\":\"\",\"") + "\"}";
@@ -57,13 +57,13 @@ namespace taldevo.Tests
             Assert.Equal(new[] { "7", "1", "abc" }, new[] { t.app_id, t.scope_data, t.access_token });
         }
 
-        // J44：联系方式按所选类型（SET.contactType 的下标）校验
+        // 联系方式按所选类型（SET.contactType 的下标）校验
         [Theory]
         [InlineData(0, "name@example.com", true)]
         [InlineData(1, "0123456", false)]
         [InlineData(2, "wx_name1", true)]
         [InlineData(3, "1380013800", false)]
-        public void J44_ContactIsCheckedByItsType(int type, string contact, bool ok)
+        public void ContactIsCheckedByItsType(int type, string contact, bool ok)
         {
             Assert.Equal(ok, Utils.CheckContact(type, contact));
         }
@@ -73,9 +73,9 @@ namespace taldevo.Tests
             return new OtaMsg { data = new List<OtaData> { new OtaData { url = url, versionName = "1.0.0.2" } } };
         }
 
-        // J45：升级检查的应答存为新版本；url 为空即没有新版本，M1 的类型存进同一个鼠标/接收器位置
+        // 升级检查的应答存为新版本；url 为空即没有新版本，M1 的类型存进同一个鼠标/接收器位置
         [Fact]
-        public void J45_OtaAnswersFillTheOfferSlots()
+        public void OtaAnswersFillTheOfferSlots()
         {
             VersionInfo vi = new VersionInfo();
             vi.setOtaMsg("1.0.0.1", Offer(null), "PCapp_windows");
@@ -94,9 +94,9 @@ namespace taldevo.Tests
             Assert.False(vi.isUpgread());
         }
 
-        // J46：下载的包按地址的文件名存放，与应答里的 fileMD5（小写十六进制）比对
+        // 下载的包按地址的文件名存放，与应答里的 fileMD5（小写十六进制）比对
         [Fact]
-        public void J46_DownloadedPackageIsNamedFromItsUrlAndCheckedByMd5()
+        public void DownloadedPackageIsNamedFromItsUrlAndCheckedByMd5()
         {
             Assert.Equal("a.bin", new OtaData { url = "http://h/ota/a.bin" }.getUrlName());
             string path = Path.GetTempFileName();

@@ -9,7 +9,7 @@ using Xunit;
 namespace taldevo.Tests
 {
     /// <summary>
-    /// 鼠标与接收器（J06–J12、J46 固件部分）和全局鼠标钩子（J26、J32）中 Mono 能走到的部分
+    /// 鼠标与接收器（含固件升级）和全局鼠标钩子中 Mono 能走到的部分
     /// </summary>
     public class DeviceTests
     {
@@ -57,7 +57,7 @@ namespace taldevo.Tests
             Assert.Null(DeviceManager.Parse(r, r.Length));
         }
 
-        // J08 DPI 档位、J10 双机切换、J12 绑定/解绑、J48 麦克风增益：总线上的这些请求转给设备；设备发来的 80000 提示与非档位值不转
+        // DPI 档位、双机切换、绑定/解绑、麦克风增益：总线上的这些请求转给设备；设备发来的 80000 提示与非档位值不转
         [Theory]
         [InlineData(HID.APP_SET_DPI_1600, true)]
         [InlineData(81100, false)]
@@ -70,9 +70,9 @@ namespace taldevo.Tests
             Assert.Equal(expected, DeviceManager.toDevice(evt));
         }
 
-        // J06：接收器的设备信息说鼠标未连上为 901；902 事件要等设备信息才算连上并带出电量；鼠标断开回到 901，拔出接收器为 900，型号保留
+        // 接收器的设备信息说鼠标未连上为 901；902 事件要等设备信息才算连上并带出电量；鼠标断开回到 901，拔出接收器为 900，型号保留
         [Fact]
-        public void J06_DongleConnectsTheMouseOnlyWhenItsInfoSaysLinked()
+        public void DongleConnectsTheMouseOnlyWhenItsInfoSaysLinked()
         {
             MouseDevice m = Open("b014_10d6", 1);
             Assert.Equal(HID.DEV_UNCONNECT, m.link());
@@ -100,9 +100,9 @@ namespace taldevo.Tests
             Assert.Equal("M1", m.product);
         }
 
-        // J06：蓝牙直连即为 903，没有接收器版本
+        // 蓝牙直连即为 903，没有接收器版本
         [Fact]
-        public void J06_BluetoothMouseIs903()
+        public void BluetoothMouseIs903()
         {
             MouseDevice ble = Open("501d_2717", 0);
             ble.apply(Report(DeviceManager.RSP, HID.APP_DEVICES_INFO, Info(false, "4.15", "")));
@@ -113,19 +113,19 @@ namespace taldevo.Tests
             Assert.False(ble.isDongle());
         }
 
-        // J06 托盘与主界面的电量图标
+        // 托盘与主界面的电量图标
         [Theory]
         [InlineData(10, "/res/image/power_10_icon.png")]
         [InlineData(11, "/res/image/power_25_icon.png")]
         [InlineData(50, "/res/image/power_50_icon.png")]
         [InlineData(51, "/res/image/power_75_icon.png")]
         [InlineData(76, "/res/image/power_100_icon.png")]
-        public void J06_BatteryIconFollowsTheLevel(int power, string icon)
+        public void BatteryIconFollowsTheLevel(int power, string icon)
         {
             Assert.Equal(icon, Utils.GetpowerLevel(power));
         }
 
-        // J07 电量、J08 DPI 与 DPI 提示、J12 绑定结果、J32 中键、J46 固件升级进度、J10 双机切换：设备事件记入状态并转成总线事件
+        // 电量、DPI 与 DPI 提示、绑定结果、中键、固件升级进度、双机切换：设备事件记入状态并转成总线事件
         [Fact]
         public void DeviceEventsUpdateTheMouseAndMapToBusCodes()
         {
@@ -144,9 +144,9 @@ namespace taldevo.Tests
             Assert.True(m.SwitchType);
         }
 
-        // J08：固件 4.12 等用四档列表，其余用 800–4000 的 17 档滑条
+        // 固件 4.12 等用四档列表，其余用 800–4000 的 17 档滑条
         [Fact]
-        public void J08_DpiChoicesFollowTheFirmware()
+        public void DpiChoicesFollowTheFirmware()
         {
             Assert.Equal(new[] { "1200", "1800", "2400", "4000" }, SET.GetDpi("4.12"));
             string[] slider = SET.GetDpi("4.15");
@@ -155,18 +155,18 @@ namespace taldevo.Tests
             Assert.Equal("4000", slider[16]);
         }
 
-        // J09/J29：录下的组合键转成发给鼠标的 8 字节参数（右侧修饰键有自己的码，不支持的键不记入），显示按 Ctrl、Alt、Shift、Win、键 排列
+        // 录下的组合键转成发给鼠标的 8 字节参数（右侧修饰键有自己的码，不支持的键不记入），显示按 Ctrl、Alt、Shift、Win、键 排列
         [Fact]
-        public void J09_RecordedComboBecomesDeviceParamsAndItsLabel()
+        public void RecordedComboBecomesDeviceParamsAndItsLabel()
         {
             byte[] paras = KeyUtils.CombKeyParas(new[] { "34", "160", "91", "165", "162", "255" });
             Assert.Equal(new byte[] { 0xE0, 0xE6, 0xE1, 0xE3, 0, 0, 0, 0x4E }, paras);
             Assert.Equal("Ctrl+Alt+Shift+Win+Page Down", KeyUtils.CombStrParas(paras));
         }
 
-        // J09：下拉框里的每项功能都有设备功能码（sendKey 按名取码），设备回报该码时下拉框选回同一项，其中有“自定义快捷键”
+        // 下拉框里的每项功能都有设备功能码（sendKey 按名取码），设备回报该码时下拉框选回同一项，其中有“自定义快捷键”
         [Fact]
-        public void J09_EveryOfferedButtonFunctionHasADeviceCodeThatSelectsItBack()
+        public void EveryOfferedButtonFunctionHasADeviceCodeThatSelectsItBack()
         {
             MouseDevice m = new MouseDevice { mouseVersion = "4.15" };
             var lists = new Dictionary<string, string[]>
@@ -188,9 +188,9 @@ namespace taldevo.Tests
             }
         }
 
-        // J09：设备的按键表按槽记下（M1 的右键是配对键槽），自定义快捷键显示其组合；被截断的一项不记入
+        // 设备的按键表按槽记下（M1 的右键是配对键槽），自定义快捷键显示其组合；被截断的一项不记入
         [Fact]
-        public void J09_KeyTableGivesListIndexAndCustomKeyBySlot()
+        public void KeyTableGivesListIndexAndCustomKeyBySlot()
         {
             byte[] combo = KeyUtils.CombKeyParas(new[] { "65", "162" });
             List<byte> d = new List<byte> { 0, 7, 0, 4, 0, 0, 2, MouseDevice.CUSTOM, (byte)combo.Length };
@@ -213,27 +213,27 @@ namespace taldevo.Tests
             Assert.Equal(-1, mm34.getIndex("rightbtn"));
         }
 
-        // J46：固件分段发送，每段带阶段、数值和从偏移处取的数据
+        // 固件分段发送，每段带阶段、数值和从偏移处取的数据
         [Fact]
-        public void J46_FirmwareChunkHoldsPhaseValueAndData()
+        public void FirmwareChunkHoldsPhaseValueAndData()
         {
             Assert.Equal(new byte[] { 1, 2, 0, 0, 0, 7, 6 }, DeviceManager.OtaPart(1, 2, new byte[] { 9, 8, 7, 6 }, 2, 2));
         }
 
-        // J26 划词、J32 右键手势：钩子消息分出按键与按下/弹起
+        // 划词、右键手势：钩子消息分出按键与按下/弹起
         [Theory]
         [InlineData(0x204, MouseButtons.Right, GlobalHook.MouseEventType.MouseDown)]
         [InlineData(0x202, MouseButtons.Left, GlobalHook.MouseEventType.MouseUp)]
         [InlineData(GlobalHook.WM_MOUSEMOVE, MouseButtons.None, GlobalHook.MouseEventType.None)]
-        public void J32_HookMessagesGiveButtonAndAction(int msg, MouseButtons button, GlobalHook.MouseEventType type)
+        public void HookMessagesGiveButtonAndAction(int msg, MouseButtons button, GlobalHook.MouseEventType type)
         {
             Assert.Equal(button, GlobalHook.GetButton(msg));
             Assert.Equal(type, GlobalHook.GetEventType(msg));
         }
 
-        // J32：低级鼠标钩子的 lParam 读成 MouseHookStruct，指针位置在最前
+        // 低级鼠标钩子的 lParam 读成 MouseHookStruct，指针位置在最前
         [Fact]
-        public void J32_HookStructReadsThePointFromHookMemory()
+        public void HookStructReadsThePointFromHookMemory()
         {
             IntPtr p = Marshal.AllocHGlobal(32);
             try

@@ -45,7 +45,7 @@ namespace taldevo.Tests
             }
         }
 
-        // 安装第 1 步（appCheck）、J46 与卸载程序升级第 3 步的解包目录：ClearDir 清空目录（子目录整个删掉）但保留目录本身
+        // 安装第 1 步（appCheck）、托盘程序升级与卸载程序升级第 3 步的解包目录：ClearDir 清空目录（子目录整个删掉）但保留目录本身
         [Fact]
         public void ClearDirEmptiesTheFolderButKeepsIt()
         {

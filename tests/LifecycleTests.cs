@@ -8,13 +8,13 @@ using Xunit;
 namespace taldevo.Tests
 {
     /// <summary>
-    /// 启动与退出（J01、J04、J05）和使用统计（J47）中 Mono 能走到的部分
+    /// 启动与退出和使用统计中 Mono 能走到的部分
     /// </summary>
     public class LifecycleTests
     {
-        // J01：应用暂存的升级：安装目录里不属于程序的文件夹整个删掉，tmpfile 的内容覆盖旧文件移入安装目录，tmpfile 随后删除
+        // 应用暂存的升级：安装目录里不属于程序的文件夹整个删掉，tmpfile 的内容覆盖旧文件移入安装目录，tmpfile 随后删除
         [Fact]
-        public void J01_StagedUpgradeReplacesTheInstallFolder()
+        public void StagedUpgradeReplacesTheInstallFolder()
         {
             string root = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             string app = Path.Combine(root, "app"), tmp = Path.Combine(app, "tmpfile"), foreign = Path.Combine(app, "old");
@@ -40,18 +40,18 @@ namespace taldevo.Tests
             }
         }
 
-        // J04 引导结束显示悬浮球（ToastViewMainWindow 听 4023），J05 崩溃时各窗口按 7023 退出
+        // 引导结束显示悬浮球（ToastViewMainWindow 听 4023），崩溃时各窗口按 7023 退出
         [Fact]
-        public void J04_J05_SymbolicCodesAreTheCodesTheirHandlersListenFor()
+        public void SymbolicCodesAreTheCodesTheirHandlersListenFor()
         {
             Assert.Equal(7023, Const.Event_App_Exit);
             Assert.Equal(4023, ui.Event.LOCATION_CANCEL);
             Assert.Equal(4023, ui.Event.HOVER_WINDOW_HIDE);
         }
 
-        // J47：埋点带固定的上下文，extend_json 只有该事件设置的字段（按 TrackManager.sendTrack 的方式序列化）
+        // 埋点带固定的上下文，extend_json 只有该事件设置的字段（按 TrackManager.sendTrack 的方式序列化）
         [Fact]
-        public void J47_PosterCarriesTheFixedContextAndOnlyItsOwnExtendFields()
+        public void PosterCarriesTheFixedContextAndOnlyItsOwnExtendFields()
         {
             Poster p = new Poster("connect", "miai_mouse", "simple_count");
             p.event_params.extend_json = new Extend("小爱鼠标的连接", "bt", false);

@@ -8,13 +8,13 @@ using Xunit;
 namespace taldevo.Tests
 {
     /// <summary>
-    /// 小爱捷径与训练计划（J32–J36）中 Mono 能走到的部分
+    /// 小爱捷径与训练计划中 Mono 能走到的部分
     /// </summary>
     public class ShortcutPlanTests
     {
-        // J34/J35：保存技能的应答：成功给出服务的 id（没给时用原 id），没有应答为 ""（超时），错误原样交给调用方按 Err 解析
+        // 保存技能的应答：成功给出服务的 id（没给时用原 id），没有应答为 ""（超时），错误原样交给调用方按 Err 解析
         [Fact]
-        public void J34_SaveAnswerGivesSuccessTimeoutOrTheError()
+        public void SaveAnswerGivesSuccessTimeoutOrTheError()
         {
             string sid;
             Assert.Equal("success", UserManager.SaveResult("{\"code\":0,\"message\":\"success\",\"result\":{\"id\":\"12\"}}", "", out sid));
@@ -26,9 +26,9 @@ namespace taldevo.Tests
             Assert.Equal(err, UserManager.SaveResult(err, "5", out sid));
         }
 
-        // J34/J35：勾选“添加为捷径”时新格子排在最后并带新标记；再保存只改名称和图标（位置、颜色、标记不变）；不勾则移除
+        // 勾选“添加为捷径”时新格子排在最后并带新标记；再保存只改名称和图标（位置、颜色、标记不变）；不勾则移除
         [Fact]
-        public void J34_SavedSkillAddsUpdatesOrRemovesItsTile()
+        public void SavedSkillAddsUpdatesOrRemovesItsTile()
         {
             UserInfo user = new UserInfo("u");
             user.shortcuts.Add(new ShortcutViewBuild("截图", 0));
@@ -47,9 +47,9 @@ namespace taldevo.Tests
             Assert.Equal("截图", Assert.Single(user.shortcuts).title);
         }
 
-        // J34：删除格子后其余的按顺序补位（每行 4 个）；没有可删的返回 false
+        // 删除格子后其余的按顺序补位（每行 4 个）；没有可删的返回 false
         [Fact]
-        public void J34_DeletingATileClosesTheGap()
+        public void DeletingATileClosesTheGap()
         {
             UserInfo user = new UserInfo("u");
             for (int i = 0; i < 6; i++)
@@ -61,17 +61,17 @@ namespace taldevo.Tests
             Assert.False(UserManager.DropShortcuts(user, x => x.type == "id1"));
         }
 
-        // J34：网址捷径只收网址
+        // 网址捷径只收网址
         [Fact]
-        public void J34_WebShortcutTakesOnlyAnAddress()
+        public void WebShortcutTakesOnlyAnAddress()
         {
             Assert.True(Utils.CheckUrl("https://www.example.com:8080/a/b?c=1"));
             Assert.False(Utils.CheckUrl("打开网页"));
         }
 
-        // J35：计划列表的应答读出触发语、回复与策略；保存请求写出同样的结构
+        // 计划列表的应答读出触发语、回复与策略；保存请求写出同样的结构
         [Fact]
-        public void J35_PlanListIsReadAndSaveRequestWritten()
+        public void PlanListIsReadAndSaveRequestWritten()
         {
             PersonalPlans plans = JsonConvert.DeserializeObject<PersonalPlans>(
                 "{\"code\":0,\"result\":{\"count\":1,\"skills\":[{\"id\":\"7\",\"trigger\":{\"op\":\"or\",\"items\":[{\"type\":\"text\",\"value\":\"工作\"}]}," +
@@ -90,9 +90,9 @@ namespace taldevo.Tests
             Assert.Equal("localexec", (string)o["results"][0]["type"]);
         }
 
-        // J35/J36：“输入文本”的内容转义存放，编辑页、计划卡片和执行处 Regex.Unescape 后原样还原（反斜杠、换行）
+        // “输入文本”的内容转义存放，编辑页、计划卡片和执行处 Regex.Unescape 后原样还原（反斜杠、换行）
         [Fact]
-        public void J35_TypedTextActionReadsBackWholeAfterUnescape()
+        public void TypedTextActionReadsBackWholeAfterUnescape()
         {
             string text = "C:\\docs\\new\r\n第二行 #1";
             var v = JsonConvert.DeserializeObject<Value_in_result_action>(Utils.Value_in_result_action("1", text));
@@ -100,9 +100,9 @@ namespace taldevo.Tests
             Assert.Equal(text, Regex.Unescape(v.execvalue));
         }
 
-        // J36：云端对触发语的 Execute 应答作为 1500 交给弹窗，cmds 里是 OperatorManager 按 value 读的本地动作
+        // 云端对触发语的 Execute 应答作为 1500 交给弹窗，cmds 里是 OperatorManager 按 value 读的本地动作
         [Fact]
-        public void J36_PlanExecuteAnswerCarriesTheLocalActions()
+        public void PlanExecuteAnswerCarriesTheLocalActions()
         {
             string cmd = Utils.Value_in_result_action("3", "D:\\plan\\a.mp4");
             string json = JsonConvert.SerializeObject(new

@@ -7,13 +7,13 @@ using Xunit;
 namespace taldevo.Tests
 {
     /// <summary>
-    /// 划词翻译、截图、OCR 与剪贴板（J26–J31）中 Mono 能走到的部分；其余都在窗口里
+    /// 划词翻译、截图、OCR 与剪贴板中 Mono 能走到的部分；其余都在窗口里
     /// </summary>
     public class ToolsTests
     {
-        // J26：语种识别的应答里只有中文和英文可以智能互译；没有识别结果也不支持
+        // 语种识别的应答里只有中文和英文可以智能互译；没有识别结果也不支持
         [Fact]
-        public void J26_OnlyChineseOrEnglishTextIsTranslated()
+        public void OnlyChineseOrEnglishTextIsTranslated()
         {
             string answer = "{\"status\":{\"code\":\"200\",\"message\":\"ok\"},\"data\":{\"result\":\"\",\"language\":\"LANG\",\"prob\":0.98}}";
             Assert.True(SET.IsSupport(JsonConvert.DeserializeObject<XaTranslate>(answer.Replace("LANG", "en"))));
@@ -21,9 +21,9 @@ namespace taldevo.Tests
             Assert.False(SET.IsSupport(JsonConvert.DeserializeObject<XaTranslate>("{\"status\":{\"code\":\"401\"}}")));
         }
 
-        // J28：放大镜显示指针下像素的颜色（坐标越界取边缘像素），文字光标按底色明暗换色
+        // 放大镜显示指针下像素的颜色（坐标越界取边缘像素），文字光标按底色明暗换色
         [Fact]
-        public void J28_MagnifierColourAndCaretContrast()
+        public void MagnifierColourAndCaretContrast()
         {
             using (Bitmap bmp = new Bitmap(2, 1))
             {
@@ -36,9 +36,9 @@ namespace taldevo.Tests
             }
         }
 
-        // J30：识别服务的应答按区域、行的顺序每行一段，只用 "\n" 分开（“去除换行”只删 "\n"）；没有行的区域跳过
+        // 识别服务的应答按区域、行的顺序每行一段，只用 "\n" 分开（“去除换行”只删 "\n"）；没有行的区域跳过
         [Fact]
-        public void J30_OcrAnswerGivesOneLinePerRecognisedLine()
+        public void OcrAnswerGivesOneLinePerRecognisedLine()
         {
             XaOcr ocr = JsonConvert.DeserializeObject<XaOcr>(
                 "{\"status\":{\"code\":\"200\",\"message\":\"ok\",\"trace\":{\"trace_id\":\"t\",\"duration\":0.1}}," +
@@ -49,9 +49,9 @@ namespace taldevo.Tests
             Assert.Equal("第一行\nsecond\n三", Utils.ParseOCR(ocr));
         }
 
-        // J31/J35：用户数据随配置存取后，剪贴板历史、置顶数与训练计划示例不变（示例列表不因默认值而加倍）
+        // 用户数据随配置存取后，剪贴板历史、置顶数与训练计划示例不变（示例列表不因默认值而加倍）
         [Fact]
-        public void J31_UserDataSurvivesSaveAndLoad()
+        public void UserDataSurvivesSaveAndLoad()
         {
             UserInfo user = new UserInfo("u1") { topSize = 1 };
             user.clipboards.Add("a.png");

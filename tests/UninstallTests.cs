@@ -16,7 +16,7 @@ namespace taldevo.Tests
             return JsonConvert.DeserializeObject<Uninstall.Config>(JObject.FromObject(conf).ToString());
         }
 
-        // 提示：托盘程序存进配置的新版本（J45）就是卸载程序读到的 appTo；早于 versionInfo 的配置启动时补上，没有新版本时 appTo 为空
+        // 提示：托盘程序存进配置的新版本就是卸载程序读到的 appTo；早于 versionInfo 的配置启动时补上，没有新版本时 appTo 为空
         [Fact]
         public void Prompt_ReadsTheOfferTheTrayAppSaved()
         {
