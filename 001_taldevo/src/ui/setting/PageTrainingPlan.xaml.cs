@@ -204,18 +204,18 @@ namespace taldevo.ui.setting
         private void addQuery(string input)
         {
             CustomTextBox textBox = new CustomTextBox("query", QueryArea.Children.Count, 454);
-            ((CustomTextBox)textBox).onCustomTextBoxClick += OnQueryClick;
+            textBox.onCustomTextBoxClick += OnQueryClick;
             textBox.Scroll.Margin = new Thickness(2, 2, 50, 2);
             Grid.SetRow(textBox, QueryArea.Children.Count);
             if (QueryArea.Children.Count > 0)
             {
                 ((CustomTextBox)QueryArea.Children[0]).DelBTN.Tag = "hold";
-                ((CustomTextBox)textBox).DelBTN.Tag = "hold";
+                textBox.DelBTN.Tag = "hold";
             }
             QueryArea.Children.Add(textBox);
             QueryArea.RowDefinitions.Add(new RowDefinition());
             if (input != null)
-                ((CustomTextBox)textBox).Text = input;
+                textBox.Text = input;
 
         }
         private void addExecute(string type, string input)
@@ -224,7 +224,7 @@ namespace taldevo.ui.setting
             {
                 for (int n = 0; n < ExecuteArea.Children.Count; n++)
                 {
-                    execute textBox = ((execute)(object)ExecuteArea.Children[n]);
+                    execute textBox = (execute)ExecuteArea.Children[n];
                     if (n == 0)
                     {
                         textBox.CustomInputBox.DelBTN.Tag = "hold";
@@ -290,7 +290,7 @@ namespace taldevo.ui.setting
                 {
                     for (int n = 0; n < ExecuteArea.Children.Count; n++)
                     {
-                        execute selectTextBox = ((execute)(object)ExecuteArea.Children[n]);
+                        execute selectTextBox = (execute)ExecuteArea.Children[n];
                         selectTextBox.CustomInputBox.DelBTN.Tag = "hold";
                         selectTextBox.CustomInputBox.index = n;
                         Grid.SetRow(selectTextBox, n);
@@ -475,8 +475,8 @@ namespace taldevo.ui.setting
                                 // list.
                                 try { 
                                     TrainView_MainGrid textBox = new TrainView_MainGrid(skills[i]);
-                                    ((TrainView_MainGrid)textBox).onTrinViewClick += OnTrinViewClick;
-                                    ((TrainView_MainGrid)textBox).onTrinViewRoll += OnTrinViewRoll;
+                                    textBox.onTrinViewClick += OnTrinViewClick;
+                                    textBox.onTrinViewRoll += OnTrinViewRoll;
                                     setGrid(textBox);
                                 }
                                 catch (Exception)
@@ -491,8 +491,8 @@ namespace taldevo.ui.setting
                                 if (xayuExamples[i])
                                 {
                                     TrainView_MainGrid textBox = new TrainView_MainGrid(i);
-                                    ((TrainView_MainGrid)textBox).onTrinViewClick += OnTrinViewClick;
-                                    ((TrainView_MainGrid)textBox).onTrinViewRoll += OnTrinViewRoll;
+                                    textBox.onTrinViewClick += OnTrinViewClick;
+                                    textBox.onTrinViewRoll += OnTrinViewRoll;
                                     setGrid(textBox);
                                 }
                             }
