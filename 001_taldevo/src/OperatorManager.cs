@@ -92,54 +92,54 @@ namespace taldevo
                 {
                     try
                     {
-                        string var = item.header.name;
-                        if (var == "Execute")
+                        string name = item.header.name;
+                        if (name == "Execute")
                         {
                             this.cmds = item.payload.cmds;
                             Thread thread = new Thread(new ThreadStart(this.OperateTrainingPlan));
                             thread.SetApartmentState(ApartmentState.STA);
                             thread.Start();
                         }
-                        else if (var == "Screenshot")
+                        else if (name == "Screenshot")
                         {
                             App.radioEvent(0x1f44, item.payload.type);
                         }
                         else
                         {
                             string str;
-                            if (var == "Select")
+                            if (name == "Select")
                             {
                                 this.OperateSimulator(item.header.name, item.payload.index);
                             }
-                            else if (var == "Navigate")
+                            else if (name == "Navigate")
                             {
                                 this.OperateKeyboardQuick(item.payload.operation);
                             }
-                            else if (var == "CommonEdit")
+                            else if (name == "CommonEdit")
                             {
                                 this.OperateKeyboardQuick(item.payload.cmd);
                             }
-                            else if (((var == "StartScreenProjection") || (var == "Next")) || ((var == "Prev") || (var == "Play") || (var == "Pause")) || (((var == "StartOver") || (var == "ContinuePlaying"))))
+                            else if (((name == "StartScreenProjection") || (name == "Next")) || ((name == "Prev") || (name == "Play") || (name == "Pause")) || (((name == "StartOver") || (name == "ContinuePlaying"))))
                             {
                                 this.OperateKeyboardQuick(item.header.name);
                             }
-                            else if (var == "LaunchApp")
+                            else if (name == "LaunchApp")
                             {
                                 this.LaunchApp(item);
                             }
-                            else if (var == "AdjustVolume")
+                            else if (name == "AdjustVolume")
                             {
                                 this.OperateVolume(1, item.payload.volume_delta, false);
                             }
-                            else if (var == "SetVolume")
+                            else if (name == "SetVolume")
                             {
                                 this.OperateVolume(3, item.payload.volume, false);
                             }
-                            else if (var == "SetMute")
+                            else if (name == "SetMute")
                             {
                                 this.OperateVolume(item.payload.mute ? 5 : 6, 0, true);
                             }
-                            else if (var == "SetProperty")
+                            else if (name == "SetProperty")
                             {
                                 if (item.payload.name == "MUTE_MODE")
                                 {
@@ -153,7 +153,7 @@ namespace taldevo
                                     }
                                 }
                             }
-                            else if (var == "QueryClientStatus")
+                            else if (name == "QueryClientStatus")
                             {
                                 string status = item.payload.item;
                                 if (status == "REMAINING_BATTERY")
@@ -170,7 +170,7 @@ namespace taldevo
                                     App.radioEvent(0x1774, "抱歉，小爱不支持该功能");
                                 }
                             }
-                            else if (var == "Operate")
+                            else if (name == "Operate")
                             {
                                 if (item.payload.operation == "OPEN")
                                 {
@@ -219,28 +219,27 @@ namespace taldevo
                                     }
                                 }
                             }
-                            else if (var == "Power")
+                            else if (name == "Power")
                             {
-                                string operation = item.payload.operation;
-                                this.OperatePc(operation, item.payload.delay);
+                                this.OperatePc(item.payload.operation, item.payload.delay);
                             }
-                            else if (var == "ExecuteDeviceSkill")
+                            else if (name == "ExecuteDeviceSkill")
                             {
-                                string str9 = item.payload.directive.intent;
-                                if (str9 != null)
+                                string intent = item.payload.directive.intent;
+                                if (intent != null)
                                 {
-                                    if (((str9 == "PC_shutdown") || (str9 == "PC_sleep")) || (str9 == "PC_dormancy"))
+                                    if (((intent == "PC_shutdown") || (intent == "PC_sleep")) || (intent == "PC_dormancy"))
                                     {
                                         this.OperatePc(item.payload.directive.intent, 0);
                                     }
-                                    else if (str9 == "PC_mute")
+                                    else if (intent == "PC_mute")
                                     {
                                         if (item.payload.directive.name == "MUTE_MODE")
                                         {
                                             this.OperateVolume((item.payload.directive.value == "ON") ? 5 : 6, 0, false);
                                         }
                                     }
-                                    else if (str9 == "mouse_battery")
+                                    else if (intent == "mouse_battery")
                                     {
                                         if (this.DM.Mouse.isMouse())
                                         {
@@ -251,27 +250,27 @@ namespace taldevo
                                             App.radioEvent(0x1774, "请先连接鼠标");
                                         }
                                     }
-                                    else if (str9 == "PC_open_shopping")
+                                    else if (intent == "PC_open_shopping")
                                     {
                                         Utils.OpenWebStart(item.payload.directive.website.pkg_name);
                                     }
-                                    else if (str9 == "PC_Browser")
+                                    else if (intent == "PC_Browser")
                                     {
                                         Utils.OpenWebStart(Utils.GetEngine(this.CFM.conf.xiaoAiInfo.SearchEngine, null));
                                     }
-                                    else if (str9 == "shortcut")
+                                    else if (intent == "shortcut")
                                     {
                                         App.radioEvent(0x1f49, null);
                                     }
-                                    else if (str9 == "APP_setting")
+                                    else if (intent == "APP_setting")
                                     {
                                         App.radioEvent(0x1b66, 5);
                                     }
-                                    else if (str9 == "APP_training")
+                                    else if (intent == "APP_training")
                                     {
                                         App.radioEvent(0x1b66, 4);
                                     }
-                                    else if (str9 == "clipboard")
+                                    else if (intent == "clipboard")
                                     {
                                         new Thread(() => App.radioEvent(0x1f4e, null)).Start();
                                     }
@@ -314,8 +313,8 @@ namespace taldevo
                             }
                         }
 
-                        var = item.header.ns;
-                        if (var != null && var == "Network")
+                        string ns = item.header.ns;
+                        if (ns != null && ns == "Network")
                         {
                             if (!Utils.OpenQuick("ms-settings:network-wifi"))
                             {
@@ -367,25 +366,25 @@ namespace taldevo
 
         private void LaunchApp(XaMessage jsmsg)
         {
-            string pkg_name = null;
+            string url = null;
             string[] split;
-            string var = jsmsg.payload.type;
-            if (var == "ANDROID_INTENT")
+            string type = jsmsg.payload.type;
+            if (type == "ANDROID_INTENT")
             {
                 if ((jsmsg.payload.intent != null) && (jsmsg.payload.intent.pkg_name != null) && (jsmsg.payload.intent.uri != null))
                 {
-                    string pkg_name2 = jsmsg.payload.intent.pkg_name;
-                    if (pkg_name2 == "com.android.quicksearchbox")
+                    string package = jsmsg.payload.intent.pkg_name;
+                    if (package == "com.android.quicksearchbox")
                     {
                         if (jsmsg.payload.intent.uri.StartsWith("intent://query?words"))
                         {
                             split = jsmsg.payload.intent.uri.Split(new char[] { ';' });
                             string[] separator = new string[] { "intent://query?words=", "&" };
-                            string[] strArray17 = split[0].Split(separator, StringSplitOptions.None);
-                            this.onEvent(0x409, strArray17[1]);
+                            string[] queryParts = split[0].Split(separator, StringSplitOptions.None);
+                            this.onEvent(0x409, queryParts[1]);
                         }
                     }
-                    else if (pkg_name2 == "ms-settings")
+                    else if (package == "ms-settings")
                     {
                         XaUri uri = JsonConvert.DeserializeObject<XaUri>(jsmsg.payload.intent.uri);
                         if (!Utils.OpenQuick(uri.type + ":" + uri.page))
@@ -396,30 +395,29 @@ namespace taldevo
                     else
                     {
                         split = jsmsg.payload.intent.uri.Split(new char[] { ':' });
-                        string obj2 = split[0];
-                        if (obj2 == "intent")
+                        string scheme = split[0];
+                        if (scheme == "intent")
                         {
-                            string str7;
+                            string protocol;
                             if (jsmsg.payload.intent.uri.Contains("https"))
                             {
-                                str7 = "https";
+                                protocol = "https";
                             }
                             else
                             {
-                                str7 = "http";
+                                protocol = "http";
                             }
-                            string str8 = str7;
-                            pkg_name = jsmsg.payload.intent.uri.Substring(0, jsmsg.payload.intent.uri.IndexOf("#")).Replace("intent://", str8 + "://");
-                            if ((jsmsg.payload.intent.pkg_name == "com.android.browser") && pkg_name.Contains("?word="))
+                            url = jsmsg.payload.intent.uri.Substring(0, jsmsg.payload.intent.uri.IndexOf("#")).Replace("intent://", protocol + "://");
+                            if ((jsmsg.payload.intent.pkg_name == "com.android.browser") && url.Contains("?word="))
                             {
-                                pkg_name = pkg_name.Replace("?word=", "/s?wd=");
+                                url = url.Replace("?word=", "/s?wd=");
                             }
                         }
-                        else if ((obj2 == "keyword") || (obj2 == "about"))
+                        else if ((scheme == "keyword") || (scheme == "about"))
                         {
                             if (jsmsg.payload.intent.uri.StartsWith("keyword:http://") || jsmsg.payload.intent.uri.StartsWith("keyword:https://"))
                             {
-                                pkg_name = jsmsg.payload.intent.uri.Replace("keyword:", "");
+                                url = jsmsg.payload.intent.uri.Replace("keyword:", "");
                             }
                             else
                             {
@@ -429,76 +427,76 @@ namespace taldevo
                                 {
                                     if ("keyword".Equals(split[0]))
                                     {
-                                        pkg_name = "http://www.baidu.com/s?wd=" + HttpUtility.UrlEncode(split[1], Encoding.UTF8);
+                                        url = "http://www.baidu.com/s?wd=" + HttpUtility.UrlEncode(split[1], Encoding.UTF8);
                                     }
                                     else
                                     {
-                                        pkg_name = "http://www.baidu.com/";
+                                        url = "http://www.baidu.com/";
                                     }
                                 }
                                 else if (searchEngine == "必应")
                                 {
                                     if ("keyword".Equals(split[0]))
                                     {
-                                        pkg_name = "http://www.bing.com/search?q=" + HttpUtility.UrlEncode(split[1], Encoding.UTF8);
+                                        url = "http://www.bing.com/search?q=" + HttpUtility.UrlEncode(split[1], Encoding.UTF8);
                                     }
                                     else
                                     {
-                                        pkg_name = "http://www.bing.com/";
+                                        url = "http://www.bing.com/";
                                     }
                                 }
                                 else if (searchEngine == "谷歌")
                                 {
                                     if ("keyword".Equals(split[0]))
                                     {
-                                        pkg_name = "https://www.google.com/search?q=" + HttpUtility.UrlEncode(split[1], Encoding.UTF8);
+                                        url = "https://www.google.com/search?q=" + HttpUtility.UrlEncode(split[1], Encoding.UTF8);
                                     }
                                     else
                                     {
-                                        pkg_name = "https://www.google.com/";
+                                        url = "https://www.google.com/";
                                     }
                                 }
                                 else if (searchEngine == "搜狗")
                                 {
                                     if ("keyword".Equals(split[0]))
                                     {
-                                        pkg_name = "http://www.sogou.com/web?query=" + HttpUtility.UrlEncode(split[1], Encoding.UTF8);
+                                        url = "http://www.sogou.com/web?query=" + HttpUtility.UrlEncode(split[1], Encoding.UTF8);
                                     }
                                     else
                                     {
-                                        pkg_name = "http://www.sogou.com/";
+                                        url = "http://www.sogou.com/";
                                     }
                                 }
                                 else if (searchEngine == "360搜索")
                                 {
                                     if ("keyword".Equals(split[0]))
                                     {
-                                        pkg_name = "http://www.so.com/s?q=" + HttpUtility.UrlEncode(split[1], Encoding.UTF8);
+                                        url = "http://www.so.com/s?q=" + HttpUtility.UrlEncode(split[1], Encoding.UTF8);
                                     }
                                     else
                                     {
-                                        pkg_name = "http://www.so.com/";
+                                        url = "http://www.so.com/";
                                     }
                                 }
                             }
                         }
-                        else if (obj2 == "website")
+                        else if (scheme == "website")
                         {
-                            pkg_name = jsmsg.payload.intent.uri.Replace("website:", "");
+                            url = jsmsg.payload.intent.uri.Replace("website:", "");
                         }
                     }
                 }
             }
-            else if (var == "URL")
+            else if (type == "URL")
             {
-                pkg_name = jsmsg.payload.url;
-                if (pkg_name.Contains("s.taobao.com/search?q") || pkg_name.Contains("www.shop.example/search?keyword"))
+                url = jsmsg.payload.url;
+                if (url.Contains("s.taobao.com/search?q") || url.Contains("www.shop.example/search?keyword"))
                 {
-                    split = pkg_name.Split(new char[] { '=' });
-                    pkg_name = split[0] + "=" + HttpUtility.UrlEncode(split[1], Encoding.UTF8);
+                    split = url.Split(new char[] { '=' });
+                    url = split[0] + "=" + HttpUtility.UrlEncode(split[1], Encoding.UTF8);
                 }
             }
-            if (((pkg_name != null) && (pkg_name != "")) && !Utils.OpenWebStart(pkg_name))
+            if (((url != null) && (url != "")) && !Utils.OpenWebStart(url))
             {
                 App.radioEvent(0x1774, "执行操作失败");
             }
@@ -544,11 +542,11 @@ namespace taldevo
                 {
                     MMDeviceEnumerator enumerator = new MMDeviceEnumerator();
                     MMDevice defaultAudioEndpoint = enumerator.GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia);
-                    foreach (MMDevice device3 in enumerator.EnumerateAudioEndPoints(DataFlow.Render, DeviceState.Active).ToArray<MMDevice>())
+                    foreach (MMDevice device in enumerator.EnumerateAudioEndPoints(DataFlow.Render, DeviceState.Active).ToArray<MMDevice>())
                     {
-                        if (device3.FriendlyName == defaultAudioEndpoint.FriendlyName)
+                        if (device.FriendlyName == defaultAudioEndpoint.FriendlyName)
                         {
-                            mMDevice = device3;
+                            mMDevice = device;
                         }
                     }
                 }
@@ -675,30 +673,30 @@ namespace taldevo
 
         private void OperateTrainingPlan()
         {
-            string a = "好的";
+            string reply = "好的";
             foreach (Xacmd_Personal_Training cmd in this.cmds)
             {
                 try
                 {
-                    value value2 = (cmd.cmd.StartsWith("\"") && cmd.cmd.EndsWith("\"")) ? JsonConvert.DeserializeObject<value>(cmd.cmd.Substring(1, cmd.cmd.Length - 2).Replace(@"\""", "\"")) : JsonConvert.DeserializeObject<value>(cmd.cmd);
-                    if (value2.exectype == "1")
+                    value action = (cmd.cmd.StartsWith("\"") && cmd.cmd.EndsWith("\"")) ? JsonConvert.DeserializeObject<value>(cmd.cmd.Substring(1, cmd.cmd.Length - 2).Replace(@"\""", "\"")) : JsonConvert.DeserializeObject<value>(cmd.cmd);
+                    if (action.exectype == "1")
                     {
-                        value2.execvalue = Regex.Unescape(value2.execvalue);
+                        action.execvalue = Regex.Unescape(action.execvalue);
                     }
-                    if (value2.exectype != null)
+                    if (action.exectype != null)
                     {
-                        switch (value2.exectype)
+                        switch (action.exectype)
                         {
                             case "0":
                             case "5":
                                 break;
 
                             case "1":
-                                InputUtil.SendUnicode(value2.execvalue);
+                                InputUtil.SendUnicode(action.execvalue);
                                 App.radioEvent(0x1f4b, true);
                                 try
                                 {
-                                    Clipboard.SetText(value2.execvalue);
+                                    Clipboard.SetText(action.execvalue);
                                 }
                                 catch (Exception)
                                 {
@@ -709,34 +707,34 @@ namespace taldevo
                             case "2":
                             case "3":
                             case "6":
-                                if (!Utils.OpenQuick(value2.execvalue))
+                                if (!Utils.OpenQuick(action.execvalue))
                                 {
-                                    a = "执行出现问题, 您可以对我说“打开训练计划”进行调整";
+                                    reply = "执行出现问题, 您可以对我说“打开训练计划”进行调整";
                                 }
                                 break;
 
                             case "4":
                                 try
                                 {
-                                    Utils.OpenWebStart(value2.execvalue);
+                                    Utils.OpenWebStart(action.execvalue);
                                 }
                                 catch (Exception exception2)
                                 {
                                     App.Debug("[EXE WEB EX] [" + exception2.Message + "]");
-                                    Utils.OpenWebStart(Utils.GetEngine(this.CFM.conf.xiaoAiInfo.SearchEngine, value2.execvalue));
+                                    Utils.OpenWebStart(Utils.GetEngine(this.CFM.conf.xiaoAiInfo.SearchEngine, action.execvalue));
                                 }
                                 break;
                         }
                     }
-                    a = (a != "好的") ? a : "好的";
+                    reply = (reply != "好的") ? reply : "好的";
                 }
                 catch (Exception exception)
                 {
                     App.Debug("[EXECUTE ERROR] [" + exception.Message + "]");
-                    a = "执行出现问题, 您可以对我说“打开训练计划”进行调整";
+                    reply = "执行出现问题, 您可以对我说“打开训练计划”进行调整";
                 }
             }
-            App.radioEvent(0x1777, a);
+            App.radioEvent(0x1777, reply);
         }
 
         public void OperateKeyboardQuick(string Keyword)
@@ -934,7 +932,7 @@ namespace taldevo
             int num = -1;
             if (mMDevice != null)
             {
-                num = Convert.ToInt16((float) (mMDevice.AudioEndpointVolume.MasterVolumeLevelScalar * 100f));
+                num = Convert.ToInt16(mMDevice.AudioEndpointVolume.MasterVolumeLevelScalar * 100f);
             }
             return num;
         }
