@@ -616,16 +616,16 @@ namespace taldevo
         {
             try
             {
-                int index_one = view.viewBuild.x;
-                int index_two = view.viewBuild.y;
+                int viewCol = view.viewBuild.x;
+                int viewRow = view.viewBuild.y;
 
-                int x = index_one + index_two * 4;
-                int y = moveView.viewBuild.x + moveView.viewBuild.y * 4;
-                App.Debug("Change:" + x + "-" + y);
+                int viewIndex = viewCol + viewRow * 4;
+                int moveIndex = moveView.viewBuild.x + moveView.viewBuild.y * 4;
+                App.Debug("Change:" + viewIndex + "-" + moveIndex);
                 view.viewBuild.x = moveView.viewBuild.x;
                 view.viewBuild.y = moveView.viewBuild.y;
-                moveView.viewBuild.x = index_one;
-                moveView.viewBuild.y = index_two;
+                moveView.viewBuild.x = viewCol;
+                moveView.viewBuild.y = viewRow;
                 Grid.SetColumn(view, view.viewBuild.x);
                 Grid.SetRow(view, view.viewBuild.y);
 
@@ -633,15 +633,15 @@ namespace taldevo
                 Grid.SetRow(moveView, moveView.viewBuild.y);
                 // Items are matched by title. With duplicate titles, Find returns the first one,
                 // which may not be the dragged item.
-                ShortcutViewBuild temp_one = UserManager.Entity().user.shortcuts.Find(item => item.title == view.viewBuild.title);
+                ShortcutViewBuild viewEntry = UserManager.Entity().user.shortcuts.Find(item => item.title == view.viewBuild.title);
 
-                if (x >= 0 && x < UserManager.Entity().user.shortcuts.Count)
+                if (viewIndex >= 0 && viewIndex < UserManager.Entity().user.shortcuts.Count)
                 {
-                    UserManager.Entity().user.shortcuts[x] = UserManager.Entity().user.shortcuts.Find(item => item.title == moveView.viewBuild.title);
+                    UserManager.Entity().user.shortcuts[viewIndex] = UserManager.Entity().user.shortcuts.Find(item => item.title == moveView.viewBuild.title);
                 }
-                if (y >= 0 && y < UserManager.Entity().user.shortcuts.Count)
+                if (moveIndex >= 0 && moveIndex < UserManager.Entity().user.shortcuts.Count)
                 {
-                    UserManager.Entity().user.shortcuts[y] = temp_one;
+                    UserManager.Entity().user.shortcuts[moveIndex] = viewEntry;
                 }
 
 
