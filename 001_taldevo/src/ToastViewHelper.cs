@@ -450,30 +450,30 @@ namespace taldevo
         {
             XaMessage json = (XaMessage)obj;
             isCmd = true;
-            string intent = "";
+            string prompt = "";
             switch (json.header.name)
             {
                 case "ExecuteDeviceSkill":
-                    intent = "请确认是否关机";                    
+                    prompt = "请确认是否关机";                    
                     break;
                 case "Power":
                     // For Power, the delay text is placed into the prompt; an operation other than
                     // the two cases below leaves only the delay text.
-                    intent = Utils.getTime(json.payload.delay);
+                    prompt = Utils.getTime(json.payload.delay);
                     switch (json.payload.operation)
                     {
                         case "SHUTDOWN":
-                            intent = "请确认是否" + intent + "关机";
+                            prompt = "请确认是否" + prompt + "关机";
                             break;
                         case "REBOOT":
-                            intent = "请确认是否" + intent + "重启";
+                            prompt = "请确认是否" + prompt + "重启";
                             break;
                     }
                     break;
             }
             window.Dispatcher.Invoke(DispatcherPriority.Normal, new ThreadStart(delegate
             {
-                window.popupWindow.InitView("warning", new object[] { obj, intent });
+                window.popupWindow.InitView("warning", new object[] { obj, prompt });
             }));
         }
         // 显示主窗体
@@ -1069,9 +1069,9 @@ namespace taldevo
             List<XaAudioItmes> audioItems = ja != null && ja.payload != null ? ja.payload.audio_items : null;
             if (audioItems != null && audioItems.Count > 0)
             {
-                // timerStep walks toast items while k walks audio items. Card entries are kept
+                // cardIndex walks toast items while k walks audio items. Card entries are kept
                 // only in the order they match audio, and each audio_id is kept at most once.
-                int timerStep = 0;
+                int cardIndex = 0;
                 List<XaItems> items = new List<XaItems>();
                 List<XaItems> items1 = toast.payload.items;
 
@@ -1098,17 +1098,17 @@ namespace taldevo
                         {
                             // Stops once every card item has been matched; the remaining audio
                             // entries are dropped from the rebuilt queue.
-                            if (timerStep > items1.Count - 1)
+                            if (cardIndex > items1.Count - 1)
                                 break;
                             isReset = false;
                             // An audio entry matches on its own audio_id or, when present, on its
                             // cp.id.
-                            if (toast.payload.items[timerStep].audio_id == item.item_id.audio_id || (item.item_id.cp != null && toast.payload.items[timerStep].audio_id == item.item_id.cp.id))
+                            if (toast.payload.items[cardIndex].audio_id == item.item_id.audio_id || (item.item_id.cp != null && toast.payload.items[cardIndex].audio_id == item.item_id.cp.id))
                             {
-                                if (!Ids.ContainsKey(toast.payload.items[timerStep].audio_id))
+                                if (!Ids.ContainsKey(toast.payload.items[cardIndex].audio_id))
                                 {
-                                    items.Add(toast.payload.items[timerStep]);
-                                    Ids.Add(toast.payload.items[timerStep].audio_id, k);
+                                    items.Add(toast.payload.items[cardIndex]);
+                                    Ids.Add(toast.payload.items[cardIndex].audio_id, k);
                                 }
                                 else
                                 {
@@ -1120,16 +1120,16 @@ namespace taldevo
                                 // When the order differs, the audio entry with this card item's id
                                 // is looked up elsewhere in the queue and used in place of the
                                 // current one. A negative index means it is absent.
-                                index1 = Utils.GetAudioIndex(audioItems, toast.payload.items[timerStep].audio_id);
+                                index1 = Utils.GetAudioIndex(audioItems, toast.payload.items[cardIndex].audio_id);
                                 if (index1 >= 0)
                                 {
-                                    if (!Ids.ContainsKey(toast.payload.items[timerStep].audio_id))
+                                    if (!Ids.ContainsKey(toast.payload.items[cardIndex].audio_id))
                                     {
                                         var url1 = audioItems[index1].stream.url;
                                         // 对应歌单顺序不一致
                                         item = audioItems[index1];
-                                        items.Add(toast.payload.items[timerStep]);
-                                        Ids.Add(toast.payload.items[timerStep].audio_id, k);
+                                        items.Add(toast.payload.items[cardIndex]);
+                                        Ids.Add(toast.payload.items[cardIndex].audio_id, k);
                                     }
                                     else
                                     {
@@ -1144,15 +1144,15 @@ namespace taldevo
                             if (isReset)
                             {
                                 // The unmatched or duplicate card item is removed from the card's
-                                // own list, so timerStep now points at the next item without being
+                                // own list, so cardIndex now points at the next item without being
                                 // advanced. This changes toast.payload.items while the loop still
                                 // reads it.
-                                items1.Remove(items1[timerStep]);
+                                items1.Remove(items1[cardIndex]);
                                 continue;
                             }
                             else
                             {
-                                timerStep++;
+                                cardIndex++;
                             }
                         }
                         //音频
