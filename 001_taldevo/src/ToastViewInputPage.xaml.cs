@@ -210,9 +210,9 @@ namespace taldevo
 
                         // Only the first character of each language name is shown, joined by "译",
                         // for example "X译Y".
-                        String t2 = formLan[indexF].Substring(0, 1);
-                        String t6 = toLan[indexT].Substring(0, 1);
-                        InputHint.Text = t2 + "译" + t6;
+                        String fromInitial = formLan[indexF].Substring(0, 1);
+                        String toInitial = toLan[indexT].Substring(0, 1);
+                        InputHint.Text = fromInitial + "译" + toInitial;
                     }
                 })
               );
