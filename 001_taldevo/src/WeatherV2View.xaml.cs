@@ -194,11 +194,11 @@ namespace taldevo
 
                                     // The row text uses the "to" code, while the row icon below
                                     // uses "from".
-                                    string week = SET.WeatherPhenomena[SET.GetIndex(SET.WeatherPhenomenaCode, weathers[i].weather_code.to)];
+                                    string weatherStatus = SET.WeatherPhenomena[SET.GetIndex(SET.WeatherPhenomenaCode, weathers[i].weather_code.to)];
                                     // Names longer than 5 characters are cut to 4 plus "..", so a
                                     // 6-character name shows 4 characters and "..".
-                                    week = week.Length > 5 ? (week.Substring(0, 4) + "..") : week;
-                                    item.Week = formatWeek(1, weathers[i].date) + " " + week;
+                                    weatherStatus = weatherStatus.Length > 5 ? (weatherStatus.Substring(0, 4) + "..") : weatherStatus;
+                                    item.Week = formatWeek(1, weathers[i].date) + " " + weatherStatus;
                                     item.Icon = UIHelper.getSource("weather_" + GetCode(payload.daylight, weathers[i].weather_code.from));
                                     item.Temperatures = weathers[i].low_temperature + "°/" + weathers[i].high_temperature + "°";
                                     source.Add(item);
@@ -613,9 +613,9 @@ namespace taldevo
 
         /// <summary>
         /// Draws the daily high and low curves and their labels onto WeatherCanvas. Each entry of
-        /// msg is {high, low}.
+        /// highLows is {high, low}.
         /// </summary>
-        private void setWeatherLine(double H, double W, List<int[]> msg)
+        private void setWeatherLine(double H, double W, List<int[]> highLows)
         {
             // Points are spaced (W - 24) / (count - 1) apart; for 15 days on the 720-wide canvas
             // that is 696 / 14, about 49.7.
@@ -626,9 +626,9 @@ namespace taldevo
             double maxTemp = -1000; //取最高气温的最大值
             double minTemp = 1000; //取最低气温的最小值
                                    //取得x轴种类数（间隔了多少天）
-            double xType = (W - LBottomHeight) / (msg.Count - 1);
+            double xType = (W - LBottomHeight) / (highLows.Count - 1);
             // 找出真实最大的气温，减去最小气温，得出气温差
-            foreach (var item in msg)
+            foreach (var item in highLows)
             {
                 if (item[0] > maxTemp)
                 {
@@ -653,19 +653,19 @@ namespace taldevo
             lower.StrokeThickness = 1;
 
             // An empty list draws no labels but still adds two empty polylines to the canvas.
-            for (int i = 0; i < msg.Count; i++)
+            for (int i = 0; i < highLows.Count; i++)
             {
                 //根据每天的气温波动高低，求出从属于坐标轴的位置
                 double xPlace = i * xType + fontSize / 2;
                 // With H = 50 and a 24-unit title band, y = 50 - fraction * 26 - 12, so the
                 // coldest value lands at y = 38 and the warmest at y = 12.
-                double upperYplace = H - ((msg[i][0] - minTemp) / maxTemp) * (H - TTitleHeight) - TTitleHeight / 2;
-                double lowerYplace = H - ((msg[i][1] - minTemp) / maxTemp) * (H - TTitleHeight) - TTitleHeight / 2;
+                double upperYplace = H - ((highLows[i][0] - minTemp) / maxTemp) * (H - TTitleHeight) - TTitleHeight / 2;
+                double lowerYplace = H - ((highLows[i][1] - minTemp) / maxTemp) * (H - TTitleHeight) - TTitleHeight / 2;
 
                 TextBlock upperTemp = new TextBlock();
                 upperTemp.Foreground = Brushes.White;
                 upperTemp.FontSize = fontSize;
-                upperTemp.Text = msg[i][0].ToString() + "°";
+                upperTemp.Text = highLows[i][0].ToString() + "°";
                 Canvas.SetLeft(upperTemp, xPlace - fontSize / 2);
                 // High labels sit above their point by the font size plus the 5-unit gap; low
                 // labels sit 5 units below theirs.
@@ -676,7 +676,7 @@ namespace taldevo
                 TextBlock lowerTemp = new TextBlock();
                 lowerTemp.Foreground = Brushes.White;
                 lowerTemp.FontSize = fontSize;
-                lowerTemp.Text = msg[i][1].ToString() + "°";
+                lowerTemp.Text = highLows[i][1].ToString() + "°";
                 Canvas.SetLeft(lowerTemp, xPlace - fontSize / 2);
                 Canvas.SetTop(lowerTemp, lowerYplace + negativeSpacing);
                 WeatherCanvas.Children.Add(lowerTemp);
@@ -767,7 +767,7 @@ namespace taldevo
         {
             // ColorConverter accepts strings such as "#99FFFFFF" and throws FormatException on one
             // it cannot read.
-            TextBlock tbStyle = new TextBlock()
+            return new TextBlock()
             {
                 Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString(foreground)),
                 FontSize = fontSize,
@@ -775,13 +775,12 @@ namespace taldevo
                 HorizontalAlignment = ha,
                 Margin = margin,
             };
-            return tbStyle;
         }
 
         //创建Image
         private Image SetImgStyle(int width, int height, HorizontalAlignment ha, Thickness margin, BitmapImage source)
         {
-            Image tbImage = new Image()
+            return new Image()
             {
                 Width = width,
                 Height = height,
@@ -789,7 +788,6 @@ namespace taldevo
                 Margin = margin,
                 Source = source,
             };
-            return tbImage;
         }
 
         //点击按钮
