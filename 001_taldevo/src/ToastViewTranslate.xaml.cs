@@ -424,8 +424,8 @@ namespace taldevo
             {
                 return;
             }
-            GeckoElement elem = ((DomEventArgs)e).CurrentTarget.CastToGeckoElement();
-            elem = ((DomEventArgs)e).Target.CastToGeckoElement();
+            GeckoElement elem = e.CurrentTarget.CastToGeckoElement();
+            elem = e.Target.CastToGeckoElement();
             string path = GetSmallXpath(elem);
             App.Debug("[TRANS PATH] [" + path + "]");
             if (!path.EndsWith("span[1]") && !path.EndsWith("SPAN[1]"))
@@ -440,7 +440,7 @@ namespace taldevo
                 return;
             }
             e.PreventDefault();
-            var sSpan = ((DomEventArgs)e).Target.CastToGeckoElement();
+            var sSpan = e.Target.CastToGeckoElement();
             var mdiv = sSpan.ParentElement;
             var nodeCollection = sSpan.ParentNode.ChildNodes;
             string text = "";
@@ -451,13 +451,13 @@ namespace taldevo
             {
                 try
                 {
-                    for (uint i = 0; i < (uint)(nodeCollection.Length - 1); i++)
+                    for (uint i = 0; i < nodeCollection.Length - 1; i++)
                     {
                         var node = nodeCollection[i];
                         text += node.TextContent;
                         if (nodeCollection.Length > 1)
                         {
-                            if (i < (uint)(nodeCollection.Length - 2))
+                            if (i < nodeCollection.Length - 2)
                             {
                                 text += "\n";
                             }
