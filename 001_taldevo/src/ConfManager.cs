@@ -113,18 +113,18 @@ namespace taldevo
             switch (evt)
             {
                 case 113:
-                    DeviceManager self = DeviceManager.Entity();
+                    DeviceManager device = DeviceManager.Entity();
                     // obj is cast to int as a battery level. At 10 or below, with Utils.getPower()
                     // returning 1, the low-battery note is raised; above 10 a shown note is
                     // cleared.
-                    if (Utils.getPower() == 1 && !self.Mouse.isNote() && (int)obj <= 10)
+                    if (Utils.getPower() == 1 && !device.Mouse.isNote() && (int)obj <= 10)
                     {
                         App.radioEvent(4022, null);
                         break;
                     }
-                    else if ((int)obj > 10 && self.Mouse.isNote())
+                    else if ((int)obj > 10 && device.Mouse.isNote())
                     {
-                        self.Mouse.seePowerNote(false);
+                        device.Mouse.seePowerNote(false);
                     }
                     break;
                 case 901:

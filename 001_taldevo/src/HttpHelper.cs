@@ -280,8 +280,7 @@ namespace taldevo
                 // method returns null.
                 var content = Encoding.UTF8.GetString(response.RawBytes);
                 App.Debug("update:" + content);
-                OtaMsg config = JsonConvert.DeserializeObject<OtaMsg>(content);
-                return config;
+                return JsonConvert.DeserializeObject<OtaMsg>(content);
             }
             catch
             {

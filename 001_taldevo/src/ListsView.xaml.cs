@@ -60,10 +60,10 @@ namespace taldevo {
                         it.Index = i;
                         // Set when the item has an image; only rows with a picture get their title
                         // and text shortened, since the picture takes up width.
-                        bool count = false;
+                        bool hasImage = false;
                         if (this.payload.items[i].images != null 
                             && this.payload.items[i].images.Count > 0) {
-                            count = true;
+                            hasImage = true;
                             string url=this.payload.items[i].images[0].sources!=null&&payload.items[i].images[0].sources.Count>0? this.payload.items[i].images[0].sources[0].url:"";
                             // For this skill description the taller 60x80 image
                             // (Icons2/Visibility4) is shown in place of the square 60x60 one, and
@@ -89,14 +89,14 @@ namespace taldevo {
                             string main = Regex.Replace(Utils.formatHtml(this.payload.items[i].title.main_title), "</?font[^>]*>", "");
                             // With a picture, a title of 20 characters becomes its first 12 plus
                             // "...", and shorter titles stay whole.
-                            it.MainTitle = main.Length > 12 && count ? main.Substring(0, 12) + "..." : main;
+                            it.MainTitle = main.Length > 12 && hasImage ? main.Substring(0, 12) + "..." : main;
                             it.Visibility3 = System.Windows.Visibility.Visible;
                         } else  {
                             it.Visibility3 = System.Windows.Visibility.Collapsed;
                         }
                         string text = Regex.Replace(Utils.formatHtml(this.payload.items[i].text), "</?font[^>]*>", "");
                         // Same rule for the body text, with a limit of 30 characters.
-                        it.V = text.Length > 30 && count ? text.Substring(0, 30) + "..." : text;
+                        it.V = text.Length > 30 && hasImage ? text.Substring(0, 30) + "..." : text;
                         if (this.payload.items[i].skill_icon != null 
                             && !String.IsNullOrEmpty(this.payload.items[i].skill_icon.description)) {
                             it.V2 = this.payload.items[i].skill_icon.description.Replace("[]","");

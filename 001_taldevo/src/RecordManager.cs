@@ -97,10 +97,10 @@ namespace taldevo
             {
                 // Only a change in mic presence raises event 1047, so listeners are not told every
                 // 3 seconds.
-                bool windoId = Utils.IsFindMic();
-                if (isMic != windoId)
+                bool hasMic = Utils.IsFindMic();
+                if (isMic != hasMic)
                 {
-                    isMic = windoId;
+                    isMic = hasMic;
                     App.radioEvent(1047, isMic);
                 }
 

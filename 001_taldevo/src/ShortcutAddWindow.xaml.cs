@@ -162,8 +162,8 @@ namespace taldevo
                 // Both checks always run, with no short-circuit, so each box can report its own
                 // problem. The save happens only when both return false.
                 bool namecheck = nameTextBox.checkShortcut(UserManager.Entity().user.shortcuts, opSkill);
-                bool exepath = exeTextBox.checkExe();
-                if (!exepath && !namecheck)
+                bool exeInvalid = exeTextBox.checkExe();
+                if (!exeInvalid && !namecheck)
                 {
                     savePlan();
                     return;
@@ -243,8 +243,7 @@ namespace taldevo
                         {
                             // The error body is decoded twice: error.msg is itself a JSON string
                             // whose message field holds the text shown to the user.
-                            string messagecontent = JsonConvert.DeserializeObject<msg>(JsonConvert.DeserializeObject<Err>(result).error.msg).message;
-                            this.Red_Message_TextBlock.Text = messagecontent;
+                            this.Red_Message_TextBlock.Text = JsonConvert.DeserializeObject<msg>(JsonConvert.DeserializeObject<Err>(result).error.msg).message;
                         }
                         this.Red_Message_Popup.IsOpen = true;
                         // The error popup closes by itself after 2.5 s, and Submit is enabled

@@ -850,7 +850,7 @@ namespace taldevo
                         header.bV5Height,
                         -(int)(header.bV5SizeImage / header.bV5Height),
                         PixelFormat.Format24bppRgb,
-                        new IntPtr(hbitmap_data.AddrOfPinnedObject().ToInt32() + (int)(header.bV5Size) + ((int)(header.bV5Height) - 1) * (int)(header.bV5SizeImage / header.bV5Height)));
+                        new IntPtr(hbitmap_data.AddrOfPinnedObject().ToInt32() + (int)(header.bV5Size) + (header.bV5Height - 1) * (int)(header.bV5SizeImage / header.bV5Height)));
                 Bitmap copy = new Bitmap(tk);
                 tk.Dispose();
                 return copy;
