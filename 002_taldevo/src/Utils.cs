@@ -117,10 +117,10 @@ namespace taldevo
             try
             {
                 //得到这个目录的对象
-                DirectoryInfo fileInfo = new DirectoryInfo(dirPath);
+                DirectoryInfo dirInfo = new DirectoryInfo(dirPath);
 
                 //得到这个目录的访问控制访问规则
-                DirectorySecurity fileSecurity = fileInfo.GetAccessControl(AccessControlSections.All);
+                DirectorySecurity dirSecurity = dirInfo.GetAccessControl(AccessControlSections.All);
 
                 // ContainerInherit | ObjectInherit with no propagation flags make the rules apply
                 // to the folder, its subfolders and its files.
@@ -134,11 +134,11 @@ namespace taldevo
                 bool bModified;
                 // Add merges each rule into the existing ACL instead of replacing it. bModified is
                 // not checked.
-                fileSecurity.ModifyAccessRule(AccessControlModification.Add,fsAccessRule0 , out bModified);
-                fileSecurity.ModifyAccessRule(AccessControlModification.Add, fsAccessRule1, out bModified);
+                dirSecurity.ModifyAccessRule(AccessControlModification.Add,fsAccessRule0 , out bModified);
+                dirSecurity.ModifyAccessRule(AccessControlModification.Add, fsAccessRule1, out bModified);
 
                 //设置访问控制
-                fileInfo.SetAccessControl(fileSecurity);
+                dirInfo.SetAccessControl(dirSecurity);
 
 
 
@@ -245,9 +245,9 @@ namespace taldevo
         {
             try
             {
-                RegistryKey hklm = Registry.CurrentUser;
+                RegistryKey hkcu = Registry.CurrentUser;
 
-               var regist=   hklm.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\RalteVia", true);
+               var regist=   hkcu.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\RalteVia", true);
                 if (regist!=null)
                 {
                    var ret= regist.GetValue(name, obj);
@@ -268,13 +268,13 @@ namespace taldevo
          
             try
             {
-                RegistryKey hklm = Registry.CurrentUser;
+                RegistryKey hkcu = Registry.CurrentUser;
                 // The Uninstall key is under HKCU, so no elevation is needed and the entry is
                 // listed only for this user.
-                var g = hklm.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Uninstall", true);
-                if (g != null)
+                var uninstallKey = hkcu.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Uninstall", true);
+                if (uninstallKey != null)
                 {
-                    var soft = g.CreateSubKey("RalteVia");
+                    var soft = uninstallKey.CreateSubKey("RalteVia");
 
                     soft.SetValue("dataPath", App.dataPath);
                     soft.SetValue("InstallLocation", appPath);
@@ -302,9 +302,9 @@ namespace taldevo
         {
             try
             {
-                RegistryKey hklm = Registry.CurrentUser;
+                RegistryKey hkcu = Registry.CurrentUser;
 
-                var regist = hklm.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\RalteVia", true);
+                var regist = hkcu.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\RalteVia", true);
                 if (regist != null)
                 {
                     regist.SetValue("isLowPowerHint", state);
@@ -322,9 +322,9 @@ namespace taldevo
         {
             try
             {
-                RegistryKey hklm = Registry.CurrentUser;
+                RegistryKey hkcu = Registry.CurrentUser;
 
-                var regist = hklm.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\RalteVia", true);
+                var regist = hkcu.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\RalteVia", true);
                 if (regist != null)
                 {
                     // "null" stands in for a missing InstallLocation. A value that is not a string
@@ -334,7 +334,7 @@ namespace taldevo
                     {
                         // A value under this per-user Run key starts the app when this user logs
                         // on.
-                        var add = hklm.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", true);
+                        var add = hkcu.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", true);
                         add.SetValue("XiaoAi_More_Mouse", path + "\\Mi Smart Mouse.exe");
                         add.Close();
                     }
@@ -351,15 +351,15 @@ namespace taldevo
         {
             try
             {
-                RegistryKey hklm = Registry.CurrentUser;
+                RegistryKey hkcu = Registry.CurrentUser;
                 
-                var g = hklm.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Uninstall", true);
-                if (g!=null)
+                var uninstallKey = hkcu.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Uninstall", true);
+                if (uninstallKey!=null)
                 {
                     // Passing false means no error when the key is already gone. DeleteSubKey
                     // still throws if the key has subkeys.
-                    g.DeleteSubKey("RalteVia", false);
-                    g.Close();
+                    uninstallKey.DeleteSubKey("RalteVia", false);
+                    uninstallKey.Close();
                 }
                 
             }catch (Exception e)
@@ -376,12 +376,12 @@ namespace taldevo
         {
             try
             {
-                RegistryKey hklm = Registry.CurrentUser;
-                var add = hklm.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", true);
+                RegistryKey hkcu = Registry.CurrentUser;
+                var runKey = hkcu.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", true);
                 // Passing false means a missing value is not an error. If the Run key itself is
-                // absent, add is null and the catch handles the resulting exception.
-                add.DeleteValue("XiaoAi_More_Mouse", false);
-                add.Close();
+                // absent, runKey is null and the catch handles the resulting exception.
+                runKey.DeleteValue("XiaoAi_More_Mouse", false);
+                runKey.Close();
             }
             catch (Exception e)
             {
@@ -398,17 +398,17 @@ namespace taldevo
         public static void DeleteShortcut()
         {
             string shortCut = "\\小爱鼠标.lnk";
-            var s = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
-            s += shortCut;
-            if (File.Exists(s))
+            var desktopLink = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
+            desktopLink += shortCut;
+            if (File.Exists(desktopLink))
             {
-                File.Delete(s);
+                File.Delete(desktopLink);
             }
-            var s1 = Environment.GetFolderPath(Environment.SpecialFolder.StartMenu);
-            s1 += shortCut;
-            if (File.Exists(s1))
+            var startMenuLink = Environment.GetFolderPath(Environment.SpecialFolder.StartMenu);
+            startMenuLink += shortCut;
+            if (File.Exists(startMenuLink))
             {
-                File.Delete(s1);
+                File.Delete(startMenuLink);
             }
 
            
@@ -517,11 +517,10 @@ namespace taldevo
         //获取系统DPI缩放系数
         public static double GetScreenScale()
         {
-            var m_currectGraphics = Graphics.FromHwnd(IntPtr.Zero);
+            var graphics = Graphics.FromHwnd(IntPtr.Zero);
             // 96 DPI is the 100% baseline, so 120 DPI gives 1.25 and 144 DPI gives 1.5. A Graphics
             // made from a zero handle measures the desktop.
-            var result = m_currectGraphics.DpiX / 96f;
-            return result;
+            return graphics.DpiX / 96f;
         }
         /// <summary>
         /// 设置指定Webbrowser控件的缩放区域
