@@ -14,23 +14,23 @@ namespace taldevo.ui
 			switch (tag)
 			{
 			case 0:
-				Process.Start(this.url_0);
+				Process.Start(this.homeUrl);
 				return;
 			case 1:
-				Process.Start(this.url_1);
+				Process.Start(this.assistantPrivacyUrl);
 				return;
 			case 2:
-				Process.Start(this.url_2);
+				Process.Start(this.privacyUrl);
 				return;
 			default:
 				return;
 			}
 		}
 
-		private string url_0 = "http://www.vendor.example/";
+		private string homeUrl = "http://www.vendor.example/";
 
-		private string url_1 = "https://developers.assistant.example/documents/Home?type=/api/doc/render_markdown/new/AssistantPrivacy";
+		private string assistantPrivacyUrl = "https://developers.assistant.example/documents/Home?type=/api/doc/render_markdown/new/AssistantPrivacy";
 
-		private string url_2 = "http://www.vendor.example/mouse/privacy.html";
+		private string privacyUrl = "http://www.vendor.example/mouse/privacy.html";
 	}
 }

@@ -18,7 +18,7 @@ namespace taldevo.ui
 		public PageInstalling(MainWindow father, string path)
 		{
 			path = this.removeDuplicateCharacters(path);
-			this.ps = new List<string>();
+			this.unpackedFiles = new List<string>();
 			this.instalPath = path;
 			this.father = father;
 			this.father.winClose.Visibility = Visibility.Hidden;
@@ -79,11 +79,11 @@ namespace taldevo.ui
 			// Replays the unpacked file names as progress from 0 to under 90 over about time
 			// seconds, e.g. 4 files with time 8 wait 2000 ms each. With no files the loop is
 			// skipped.
-			for (int i = 0; i < this.ps.Count; i++)
+			for (int i = 0; i < this.unpackedFiles.Count; i++)
 			{
-				double p = (double)i / (double)this.ps.Count * 90.0;
-				this.setProgress((int)p, this.ps[i]);
-				Thread.Sleep(this.time * 1000 / this.ps.Count);
+				double p = (double)i / this.unpackedFiles.Count * 90.0;
+				this.setProgress((int)p, this.unpackedFiles[i]);
+				Thread.Sleep(this.time * 1000 / this.unpackedFiles.Count);
 			}
 			Utils.AddSecurityControllToDir(this.instalPath);
 			this.setProgress(95, "添加注册表");
@@ -120,7 +120,7 @@ namespace taldevo.ui
 		{
 			this.Dispatcher.Invoke(DispatcherPriority.Normal, new ThreadStart(delegate()
 			{
-				this.PPT.ScrollToHorizontalOffset((double)i);
+				this.PPT.ScrollToHorizontalOffset(i);
 			}));
 		}
 
@@ -154,7 +154,7 @@ namespace taldevo.ui
 			this.Dispatcher.Invoke(DispatcherPriority.Normal, new ThreadStart(delegate()
 			{
 				this.Tmp.Text = hint;
-				this.Progress.Value = (double)p;
+				this.Progress.Value = p;
 				this.Title.Text = string.Concat(new string[]
 				{
 					"正在安装（",
@@ -266,8 +266,8 @@ namespace taldevo.ui
 					fileStream.Close();
 				}
 				Utils.AddSecurityControllToFile(pathFile);
-				// Only written entries reach ps, which drives the progress text.
-				this.ps.Add(pathFile);
+				// Only written entries reach unpackedFiles, which drives the progress text.
+				this.unpackedFiles.Add(pathFile);
 				result = true;
 			}
 			catch
@@ -283,10 +283,10 @@ namespace taldevo.ui
 		public int getLen(byte[] lens)
 		{
 			int value = 0;
-			value |= (int)lens[0] << 24;
-			value |= (int)lens[1] << 16;
-			value |= (int)lens[2] << 8;
-			return value | (int)lens[3];
+			value |= lens[0] << 24;
+			value |= lens[1] << 16;
+			value |= lens[2] << 8;
+			return value | lens[3];
 		}
 
 		[DllImport("shell32.dll", EntryPoint = "SHChangeNotify")]
@@ -300,7 +300,7 @@ namespace taldevo.ui
 
 		private int time = 8;
 
-		private List<string> ps;
+		private List<string> unpackedFiles;
 
 		[Flags]
 		public enum HChangeNotifyEventID

@@ -29,13 +29,12 @@ namespace taldevo.ui
 			{
 				if (type != null)
 				{
-					string pageType = type;
 					// Any other type, or null, leaves the browser empty.
-					if (!(pageType == "policy"))
+					if (!(type == "policy"))
 					{
-						if (!(pageType == "agreement"))
+						if (!(type == "agreement"))
 						{
-							if (pageType == "userplan")
+							if (type == "userplan")
 							{
 								this.CamWeb.NavigateToString(taldevo.Properties.Resources.UserPlan);
 							}
@@ -79,14 +78,13 @@ namespace taldevo.ui
 			// The zoom percent uses the square of the screen scale, e.g. 1.25 gives 156.
 			Utils.SetZoom(this.CamWeb, (int)(this.dpiX * this.dpiX * 100.0));
 			mshtml.IHTMLElementCollection elementsByTagName = (this.CamWeb.Document as HTMLDocument).getElementsByTagName("a");
-			string pageType;
-			if ((pageType = this.type) != null)
+			if (this.type != null)
 			{
-				if (!(pageType == "policy"))
+				if (!(this.type == "policy"))
 				{
-					if (!(pageType == "agreement"))
+					if (!(this.type == "agreement"))
 					{
-						if (pageType != "userplan")
+						if (this.type != "userplan")
 						{
 							return;
 						}
@@ -116,12 +114,11 @@ namespace taldevo.ui
 			}
 			if (type != null)
 			{
-				string pageType = type;
-				if (!(pageType == "agreement"))
+				if (!(type == "agreement"))
 				{
-					if (!(pageType == "policy"))
+					if (!(type == "policy"))
 					{
-						if (pageType == "userplan")
+						if (type == "userplan")
 						{
 							PageWebView.filePath = dir + "\\UserPlan.html";
 							content = taldevo.Properties.Resources.UserPlan;
