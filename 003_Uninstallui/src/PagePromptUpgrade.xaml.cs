@@ -113,8 +113,8 @@ namespace Uninstall.ui
 
             Console.WriteLine("url:" + ota.url);
             Console.WriteLine("file:" + file);
-            string bo = "";
-            if ((bo = DownLoad(url, file)) == "true")
+            string downloadResult = "";
+            if ((downloadResult = DownLoad(url, file)) == "true")
             {
                 dealPath = App.appPath + "\\tmp";
                 if (!Directory.Exists(dealPath)) Directory.CreateDirectory(dealPath);
@@ -130,7 +130,7 @@ namespace Uninstall.ui
                 else
                     setFail(false, str);
             }
-            else setFail(true, bo);
+            else setFail(true, downloadResult);
 
             try
             {
@@ -173,9 +173,7 @@ namespace Uninstall.ui
                 {
                     fs.Write(buffer, 0, getLen);
                     index += getLen;
-                    double l = (double)90.0;
-
-                    setValue((int)((double)index / length * l));
+                    setValue((int)((double)index / length * 90.0));
                 }
                 httpResponseStream.Close();
                 fs.Dispose();
