@@ -496,27 +496,27 @@ namespace taldevo.ui.prtsc
                 if (ui is null) { return; }
                 // Reads "color" and "size", plus "data" for paths; colours are parsed as strings
                 // such as "#FFFF0000".
-                Dictionary<string, Object> dir = data as Dictionary<string, Object>;
+                Dictionary<string, Object> info = data as Dictionary<string, Object>;
                 if (ui is DrawItem) {
                     Shape shape = (ui as DrawItem).Content as Shape;
-                    shape.Stroke = new SolidColorBrush((Color)ColorConverter.ConvertFromString(dir["color"].ToString()));
-                    shape.StrokeThickness = double.Parse(dir["size"].ToString());
+                    shape.Stroke = new SolidColorBrush((Color)ColorConverter.ConvertFromString(info["color"].ToString()));
+                    shape.StrokeThickness = double.Parse(info["size"].ToString());
                 }
                 if (ui is DrawPath) {
                     DrawPath temp = (ui as DrawPath);
                     Path path = temp.Content as Path;
                     if (temp.Tool == Tool.Arrow) {
-                        path.Fill = new SolidColorBrush((Color)ColorConverter.ConvertFromString(dir["color"].ToString()));
+                        path.Fill = new SolidColorBrush((Color)ColorConverter.ConvertFromString(info["color"].ToString()));
                     } else {
-                        path.Stroke = new SolidColorBrush((Color)ColorConverter.ConvertFromString(dir["color"].ToString()));
+                        path.Stroke = new SolidColorBrush((Color)ColorConverter.ConvertFromString(info["color"].ToString()));
                     }
-                    path.StrokeThickness = temp.LineThickness = double.Parse(dir["size"].ToString());
-                    path.Data = dir["data"] as Geometry;
+                    path.StrokeThickness = temp.LineThickness = double.Parse(info["size"].ToString());
+                    path.Data = info["data"] as Geometry;
                 }
                 if (ui is DrawText) {
                     DrawText temp = ui as DrawText;
-                    temp._TextBox.FontSize = double.Parse(dir["size"].ToString());
-                    temp._TextBox.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString(dir["color"].ToString()));
+                    temp._TextBox.FontSize = double.Parse(info["size"].ToString());
+                    temp._TextBox.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString(info["color"].ToString()));
                 }
             }
         }
@@ -620,8 +620,8 @@ namespace taldevo.ui.prtsc
         {
             FrameworkElement ele = MainCanvas.FindName(name) as FrameworkElement;
             if (ele is not null) {
-                var dir = data as Dictionary<string, Object>;
-                Rect rect = (Rect)dir["rect"];
+                var info = data as Dictionary<string, Object>;
+                Rect rect = (Rect)info["rect"];
                 ele.Width = rect.Width;
                 ele.Height = rect.Height;
                 Canvas.SetLeft(ele, rect.X);
@@ -634,7 +634,7 @@ namespace taldevo.ui.prtsc
                 }
                 if (ele is DrawPath) {
                     ((ele as DrawPath).IsSelected) = false;
-                    ((ele as DrawPath).Content as Path).Data = (Geometry)dir["data"];
+                    ((ele as DrawPath).Content as Path).Data = (Geometry)info["data"];
                 }
                 UpdateEle(father, ele);
                 UpdateChildLimitList(name);
@@ -1063,15 +1063,15 @@ namespace taldevo.ui.prtsc
             // child under the cursor. If no window holds the point, the previously chosen window
             // is kept.
             bool first = true;
-            foreach (WinForm e1 in this.winFormList) {
-                if (e1.Rect.Contains(point)) {
+            foreach (WinForm win in this.winFormList) {
+                if (win.Rect.Contains(point)) {
                     if (first) {
                         first = false;
-                        this._winForm = e1;
+                        this._winForm = win;
                     }
-                    if (this._winForm.Rect.Contains(e1.Rect)
-                        && this._winForm.ParentHandle == e1.ParentHandle) {
-                        this._winForm = e1;
+                    if (this._winForm.Rect.Contains(win.Rect)
+                        && this._winForm.ParentHandle == win.ParentHandle) {
+                        this._winForm = win;
                     }
                 }
             }

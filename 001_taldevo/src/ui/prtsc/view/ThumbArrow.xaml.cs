@@ -97,18 +97,18 @@ namespace taldevo.ui.prtsc.view
                     {
                         case Arrow.Start:
                             //如果箭头不在图层范围内，则没有拖动效果
-                            Point pl = ((FrameworkElement)e.Source).PointToScreen(Mouse.GetPosition((FrameworkElement)e.Source));
+                            Point loc = ((FrameworkElement)e.Source).PointToScreen(Mouse.GetPosition((FrameworkElement)e.Source));
                             // The screen position is divided by ScreenScale to turn device pixels
                             // into logical units. For example, a screen x of 300 at a scale of 1.5
                             // gives 200.
-                            pl = new Point(pl.X / ScreenUtil.ScreenScale, pl.Y / ScreenUtil.ScreenScale);
+                            loc = new Point(loc.X / ScreenUtil.ScreenScale, loc.Y / ScreenUtil.ScreenScale);
                             // Within 3 units of the capture area's edges, movement along that axis
                             // is dropped, so the start point cannot leave the area.
-                            if (pl.X < AppUI.Self.MaskLeftWidth + 3 || pl.X > AppUI.Self.MaskLeftWidth + PrtscWindow.Entity().DrawAreaView.Width - 3)
+                            if (loc.X < AppUI.Self.MaskLeftWidth + 3 || loc.X > AppUI.Self.MaskLeftWidth + PrtscWindow.Entity().DrawAreaView.Width - 3)
                             {
                                 horizontalChange = 0;
                             }
-                            if (pl.Y < AppUI.Self.MaskTopHeight + 3 || pl.Y > AppUI.Self.MaskTopHeight + PrtscWindow.Entity().DrawAreaView.Height - 3)
+                            if (loc.Y < AppUI.Self.MaskTopHeight + 3 || loc.Y > AppUI.Self.MaskTopHeight + PrtscWindow.Entity().DrawAreaView.Height - 3)
                             {
                                 verticalChange = 0;
                             }
@@ -194,12 +194,12 @@ namespace taldevo.ui.prtsc.view
 
             line = line.Replace("M", "");
 
-            string[] s1 = line.Split(' ', 'L');
-            string[] d1 = s1[0].Split(',');
-            string[] d2 = s1[3].Split(',');
+            string[] strs = line.Split(' ', 'L');
+            string[] startStr = strs[0].Split(',');
+            string[] endStr = strs[3].Split(',');
 
-            start = new Point(double.Parse(d1[0], CultureInfo.InvariantCulture), double.Parse(d1[1], CultureInfo.InvariantCulture));
-            end = new Point(double.Parse(d2[0], CultureInfo.InvariantCulture), double.Parse(d2[1], CultureInfo.InvariantCulture));
+            start = new Point(double.Parse(startStr[0], CultureInfo.InvariantCulture), double.Parse(startStr[1], CultureInfo.InvariantCulture));
+            end = new Point(double.Parse(endStr[0], CultureInfo.InvariantCulture), double.Parse(endStr[1], CultureInfo.InvariantCulture));
         }
 
         /// <summary>
