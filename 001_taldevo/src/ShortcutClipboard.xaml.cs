@@ -751,7 +751,7 @@ namespace taldevo
                 // GetClipboardData only works while the clipboard is open. Any failure treats the
                 // data as too large.
                 OpenClipboard(IntPtr.Zero);
-                int size = getFileSize(df.Id);
+                int size = getClipboardDataSize(df.Id);
                 CloseClipboard();
                 if (size > DATA_MAX_SIZE)
                     return false;
@@ -765,7 +765,7 @@ namespace taldevo
 
         }
 
-        private int getFileSize(int id)
+        private int getClipboardDataSize(int id)
         {
             // GlobalSize gives the byte size of the clipboard memory block for this format.
             int size = (int)GlobalSize(GetClipboardData((uint)id));

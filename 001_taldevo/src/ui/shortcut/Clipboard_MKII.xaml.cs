@@ -269,7 +269,7 @@ namespace taldevo.ui.shortcut
                                 try
                                 {
                                     byte[] buf;
-                                    string path = null;
+                                    string exName = null;
                                     // FilePathName is always null on this branch because it is
                                     // only set in the FileDrop branch, so this block never runs.
                                     if (FilePathName != null)
@@ -279,7 +279,7 @@ namespace taldevo.ui.shortcut
                                         buf = brx.ReadBytes((int)fx.Length);
                                         brx.Close();
                                         fx.Close();
-                                        path = "png";
+                                        exName = "png";
                                     }
                                     else if (Format.Contains(DataFormats.Bitmap))
                                     {
@@ -287,13 +287,12 @@ namespace taldevo.ui.shortcut
                                         // InteropBitmap; any other type throws and is logged by
                                         // the outer catch.
                                         InteropBitmap bmp = (InteropBitmap)iData.GetData(DataFormats.Bitmap);
-                                        BitmapSource img = bmp;
                                         MemoryStream ms = new MemoryStream();
                                         PngBitmapEncoder encoder = new PngBitmapEncoder();
-                                        encoder.Frames.Add(BitmapFrame.Create(img)); encoder.Save(ms);
+                                        encoder.Frames.Add(BitmapFrame.Create(bmp)); encoder.Save(ms);
                                         buf = ms.ToArray();
                                         ms.Close();
-                                        path = "png";
+                                        exName = "png";
                                     }
                                     else if (Format.Contains(DataFormats.Rtf))
                                     {
@@ -306,7 +305,7 @@ namespace taldevo.ui.shortcut
                                             return;
                                         }
                                         buf = null;
-                                        path = "rtf";
+                                        exName = "rtf";
                                     }
                                     else if (Format.Contains(DataFormats.UnicodeText))
                                     {
@@ -345,7 +344,7 @@ namespace taldevo.ui.shortcut
                                         // Stored as UTF-16 to match the Encoding.Unicode reader in
                                         // Paste.
                                         buf = Encoding.Unicode.GetBytes(txt);
-                                        path = "txt";//通用文本
+                                        exName = "txt";//通用文本
 
                                     }
                                     else if (Format.Contains(DataFormats.Dib))
@@ -364,7 +363,7 @@ namespace taldevo.ui.shortcut
                                         encoder.Frames.Add(BitmapFrame.Create(img)); encoder.Save(ms);
                                         buf = ms.ToArray();
                                         ms.Close();
-                                        path = "png";
+                                        exName = "png";
                                         data.Close();
                                     }
                                     else
@@ -372,11 +371,11 @@ namespace taldevo.ui.shortcut
                                         isCutting = false;
                                         return;
                                     }
-                                    string pathx = App.userInfoPath + "/CB/" + UM.user.id + "/";
+                                    string folder = App.userInfoPath + "/CB/" + UM.user.id + "/";
                                     // Rich text needs a RichTextBox, so it is built on the UI
                                     // thread through Dispatcher.Invoke; this call blocks the
                                     // worker until it finishes.
-                                    if (path == "rtf")
+                                    if (exName == "rtf")
                                     {
                                         Dispatcher.Invoke(DispatcherPriority.Normal, (ThreadStart)delegate
                                         {
@@ -388,10 +387,10 @@ namespace taldevo.ui.shortcut
                                                 // visible text overwrites one file.
                                                 richTextBoxTest.Paste();
                                                 TextRange allText = new TextRange(richTextBoxTest.Document.ContentStart, richTextBoxTest.Document.ContentEnd);
-                                                FilePathName = pathx + allText.Text.GetHashCode().ToString() + ".rtf";
-                                                if (!Directory.Exists(pathx))
+                                                FilePathName = folder + allText.Text.GetHashCode().ToString() + ".rtf";
+                                                if (!Directory.Exists(folder))
                                                 {
-                                                    Directory.CreateDirectory(pathx);
+                                                    Directory.CreateDirectory(folder);
                                                 }
                                                 using (StreamWriter writer = new StreamWriter(FilePathName))
                                                 {
@@ -406,13 +405,12 @@ namespace taldevo.ui.shortcut
                                                 {
                                                     //text
                                                     string dataText = (string)iData.GetData(System.Windows.DataFormats.UnicodeText);
-                                                    byte[] textBuf = Encoding.Unicode.GetBytes(dataText);
-                                                    buf = textBuf;
+                                                    buf = Encoding.Unicode.GetBytes(dataText);
                                                     if (!File.Exists(FilePathName.Replace(".rtf", "_.txt")))
                                                     {
-                                                        if (!Directory.Exists(pathx))
+                                                        if (!Directory.Exists(folder))
                                                         {
-                                                            Directory.CreateDirectory(pathx);
+                                                            Directory.CreateDirectory(folder);
                                                         }
                                                         FileStream fileStream = new FileStream(FilePathName.Replace(".rtf", "_.txt"), FileMode.Create, FileAccess.ReadWrite);
                                                         fileStream.Write(buf, 0, buf.Length);
@@ -431,17 +429,17 @@ namespace taldevo.ui.shortcut
 
                                         });
                                     }
-                                    else if (path == "png" || path == "txt")
+                                    else if (exName == "png" || exName == "txt")
                                     {
                                         // Named by MD5 of the bytes, for example 32 lowercase hex
                                         // characters plus ".png". An existing file is reused
                                         // unchanged.
-                                        FilePathName = pathx + Utils.GetFileMd5Hash(buf) + "." + path;
+                                        FilePathName = folder + Utils.GetFileMd5Hash(buf) + "." + exName;
                                         if (!File.Exists(FilePathName))
                                         {
-                                            if (!Directory.Exists(pathx))
+                                            if (!Directory.Exists(folder))
                                             {
-                                                Directory.CreateDirectory(pathx);
+                                                Directory.CreateDirectory(folder);
                                             }
                                             FileStream fileStream = new FileStream(FilePathName, FileMode.Create, FileAccess.ReadWrite);
                                             fileStream.Write(buf, 0, buf.Length);
@@ -507,7 +505,7 @@ namespace taldevo.ui.shortcut
                     src.BeginInit();
                     src.StreamSource = ms;
                     src.EndInit();
-                    Clipboard.SetImage((BitmapSource)src);
+                    Clipboard.SetImage(src);
                 }
                 else if (path.EndsWith(".rtf"))
                 {
@@ -857,7 +855,7 @@ namespace taldevo.ui.shortcut
                 // returning the same instance for the same name.
                 if (df != DataFormats.GetDataFormat(DataFormats.Rtf.ToString()))
                 {
-                    checkSize = getFileSize(df.Id);
+                    checkSize = getClipboardDataSize(df.Id);
                     CloseClipboard();
                 }
                 else
@@ -867,7 +865,7 @@ namespace taldevo.ui.shortcut
 
                     int pf = RegisterClipboardFormat("Rich Text Format");
 
-                    checkSize = getFileSize(pf);
+                    checkSize = getClipboardDataSize(pf);
 
                     CloseClipboard();
                 }
@@ -885,7 +883,7 @@ namespace taldevo.ui.shortcut
             }
             return true;
         }
-        private int getFileSize(int id)
+        private int getClipboardDataSize(int id)
         {
             int checkSize;
             // 获取剪贴板数据大小
