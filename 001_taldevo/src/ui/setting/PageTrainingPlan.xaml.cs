@@ -144,8 +144,7 @@ namespace taldevo.ui.setting
                 }
                 foreach (result_action action in skill.results)
                 {
-                    string intext = action.type;
-                    switch (intext)
+                    switch (action.type)
                     {
                         case "text":
                             addExecute("一句话回复", action.value);
@@ -237,7 +236,7 @@ namespace taldevo.ui.setting
             }
             // The new row's index equals its grid row, because the count is read before Add.
             execute e = new execute(type, input, ExecuteArea.Children.Count);
-            ((CustomTextBox)e.CustomInputBox).onCustomTextBoxClick += OnExecuteClick;
+            e.CustomInputBox.onCustomTextBoxClick += OnExecuteClick;
             Grid.SetRow(e, ExecuteArea.Children.Count);
             ExecuteArea.Children.Add(e);
             ExecuteArea.RowDefinitions.Add(new RowDefinition());
@@ -474,10 +473,10 @@ namespace taldevo.ui.setting
                                 // and skipped, so one bad entry does not stop the rest of the
                                 // list.
                                 try { 
-                                    TrainView_MainGrid textBox = new TrainView_MainGrid(skills[i]);
-                                    textBox.onTrinViewClick += OnTrinViewClick;
-                                    textBox.onTrinViewRoll += OnTrinViewRoll;
-                                    setGrid(textBox);
+                                    TrainView_MainGrid card = new TrainView_MainGrid(skills[i]);
+                                    card.onTrinViewClick += OnTrinViewClick;
+                                    card.onTrinViewRoll += OnTrinViewRoll;
+                                    setGrid(card);
                                 }
                                 catch (Exception)
                                 {
@@ -490,10 +489,10 @@ namespace taldevo.ui.setting
                                 // a tile, and the tile is given the example's index, not a count.
                                 if (xayuExamples[i])
                                 {
-                                    TrainView_MainGrid textBox = new TrainView_MainGrid(i);
-                                    textBox.onTrinViewClick += OnTrinViewClick;
-                                    textBox.onTrinViewRoll += OnTrinViewRoll;
-                                    setGrid(textBox);
+                                    TrainView_MainGrid card = new TrainView_MainGrid(i);
+                                    card.onTrinViewClick += OnTrinViewClick;
+                                    card.onTrinViewRoll += OnTrinViewRoll;
+                                    setGrid(card);
                                 }
                             }
                             // The empty hint is touched only when the editor is not showing, so
