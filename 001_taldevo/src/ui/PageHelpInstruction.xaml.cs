@@ -42,11 +42,11 @@ namespace taldevo.ui
             // and inactive.
             if (!DM.Mouse.isDongle())
             {
-                SetBingStyle("#999999", Cursors.Arrow);
+                SetBindStyle("#999999", Cursors.Arrow);
             }
             else
             {
-                initBing((int)DM.Mouse.bandState);
+                initBind(DM.Mouse.bandState);
             }
 
             // The same field is reused for every frame. Each frame keeps its own ModelView through
@@ -146,25 +146,24 @@ namespace taldevo.ui
             {
                 case 19:
                 case 900:
-                    ThreadStart startThreadTask1_2 = delegate
-                    {
-                        SetBingStyle("#999999", Cursors.Arrow);
-                    };
                     // Invoke is synchronous. The broadcasting thread waits until the style has
                     // changed on the UI thread, because controls may only be touched there.
-                    this.Dispatcher.Invoke(DispatcherPriority.Normal, startThreadTask1_2);
+                    this.Dispatcher.Invoke(DispatcherPriority.Normal, new ThreadStart(delegate
+                    {
+                        SetBindStyle("#999999", Cursors.Arrow);
+                    }));
                     break;
                 case 902:
-                    // bandState is read on the calling thread, and initBing marshals the style
+                    // bandState is read on the calling thread, and initBind marshals the style
                     // change itself.
-                    initBing(DM.Mouse.bandState);
+                    initBind(DM.Mouse.bandState);
                     break;
                 case 301:
                     // obj must be a boxed int here, or the casts throw InvalidCastException.
-                    // initBing dispatches to the UI thread itself, so it is called before the
+                    // initBind dispatches to the UI thread itself, so it is called before the
                     // Invoke below.
-                    initBing((int)obj);
-                    ThreadStart startThreadTask1_1 = delegate
+                    initBind((int)obj);
+                    this.Dispatcher.Invoke(DispatcherPriority.Normal, new ThreadStart(delegate
                     {
                         HintText.Text = (int)obj == 1 ? "绑定成功" : "解绑成功";
                         ShowPopup.IsOpen = true;
@@ -175,13 +174,12 @@ namespace taldevo.ui
                         {
                             // A successful bind (obj == 1) greys the link at once, so it cannot be
                             // clicked again while the popup shows.
-                            SetBingStyle("#999999", Cursors.Arrow);
+                            SetBindStyle("#999999", Cursors.Arrow);
                         }
                         // A separate thread closes the popup, because sleeping inside this
                         // delegate would freeze the UI thread that runs it.
                         new Thread(new ThreadStart(RunToStop)).Start();
-                    };
-                    this.Dispatcher.Invoke(DispatcherPriority.Normal, startThreadTask1_1);
+                    }));
                     break;
             }
         }
@@ -189,9 +187,9 @@ namespace taldevo.ui
         /// The state passed in may be newer than DM.Mouse.bandState, as with event 301, so it takes
         /// precedence over the stored value.
         /// </summary>
-        private void initBing(int state)
+        private void initBind(int state)
         {
-            ThreadStart startThreadTask1 = delegate
+            this.Dispatcher.Invoke(DispatcherPriority.Normal, new ThreadStart(delegate
             {
                 // Evaluates as (dongle && mouse) || state == 1. State 1 always ends grey through
                 // the inner branch, so only an unbound dongle mouse gets the blue, clickable link.
@@ -199,25 +197,24 @@ namespace taldevo.ui
                 {
                     if (state == 1)
                     {
-                        SetBingStyle("#999999", Cursors.Arrow);
+                        SetBindStyle("#999999", Cursors.Arrow);
                     }
                     else
                     {
-                        SetBingStyle("#2B8DFF", Cursors.Hand);
+                        SetBindStyle("#2B8DFF", Cursors.Hand);
                     }
                 }
                 else
                 {
-                    SetBingStyle("#999999", Cursors.Arrow);
+                    SetBindStyle("#999999", Cursors.Arrow);
                 }
-            };
-            this.Dispatcher.Invoke(DispatcherPriority.Normal, startThreadTask1);
+            }));
         }
         /// <summary>
         /// This is the single place that sets both the link's colour and its cursor, which keeps
         /// the click check in UsbBinding_MouseLeftButtonDown in step with what the user sees.
         /// </summary>
-        private void SetBingStyle(String value, Cursor cursor)
+        private void SetBindStyle(String value, Cursor cursor)
         {
             // ConvertFromString throws on an unparsable string, so callers pass "#RRGGBB"
             // literals.
@@ -240,7 +237,7 @@ namespace taldevo.ui
 
         private void UsbBinding_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            // The cursor doubles as the enabled flag. SetBingStyle always sets colour and cursor
+            // The cursor doubles as the enabled flag. SetBindStyle always sets colour and cursor
             // together, so an Arrow cursor means the grey, inactive style and the click is
             // ignored.
             if (((System.Windows.Documents.Run)sender).Cursor == Cursors.Arrow)

@@ -73,7 +73,7 @@ namespace taldevo.ui
                 //获取要打开的窗口地址
                 App.Debug("[ABOUT BROSWER CREATE] [" + this.MyBrowser.StatusText + "]");
                 string addressLink = this.MyBrowser.StatusText;
-                ((CancelEventArgs)e).Cancel = true;
+                e.Cancel = true;
                 if (addressLink != null && ""!= addressLink)
                 {
                     // The plan page is recognised by its title. Its "javascript:void(0);" link is
