@@ -961,7 +961,7 @@ namespace taldevo.ui
 
 		public bool checkShortcut(List<ShortcutViewBuild> shortcuts, Skill opSkill)
 		{
-			bool isNullOp = false;
+			bool isNameTaken = false;
 			if (checkString(10, true))
 			{
 				return true;
@@ -976,16 +976,16 @@ namespace taldevo.ui
 					if (item != null && item.title.ToLower() == Text.ToLower())
 					{
 						if(opSkill == null || item.type != opSkill.id)
-							isNullOp = true;
+							isNameTaken = true;
 					}
 				}
 			}
 			else
 			{
-				isNullOp = true;
+				isNameTaken = true;
 			}
 
-			if (isNullOp)
+			if (isNameTaken)
 			{
 				InputTextBox.Tag = "error" ;
 				errHint.Content = "捷径名称已存在";
@@ -995,7 +995,7 @@ namespace taldevo.ui
 				InputTextBox.Tag = this.Tag;
 			}
 
-			return isNullOp;
+			return isNameTaken;
 		}
 
 		public bool checkString(int len,bool isSubmit)

@@ -329,12 +329,12 @@ namespace taldevo.ui
                         using (System.IO.StreamReader sr =
                                     new System.IO.StreamReader(response.GetResponseStream(), System.Text.Encoding.UTF8))
                         {
-                            string tt = sr.ReadToEnd();
+                            string responseText = sr.ReadToEnd();
                             sr.Close();
-                            var da = JsonConvert.DeserializeObject<XaFeedBackRes>(tt);
+                            var result = JsonConvert.DeserializeObject<XaFeedBackRes>(responseText);
                             // The upload counts as sent only when status is 1 and code is 10000
                             // together.
-                            if (da.status == 1 && da.code == 10000)
+                            if (result.status == 1 && result.code == 10000)
                             {
                                 return "反馈信息已发送";
                             }

@@ -702,8 +702,7 @@ namespace taldevo.ui
                     if (LastSelectDPIBorder == dpi_Silder.Children[i])
                     {
                         BlueSide.SetValue(Grid.ColumnSpanProperty, i + 1);
-                        string Nums = Convert.ToString(800 + i * 200);
-                        CurrentDpiLabel.Content = Nums;
+                        CurrentDpiLabel.Content = Convert.ToString(800 + i * 200);
                         break;
                     }
                 }

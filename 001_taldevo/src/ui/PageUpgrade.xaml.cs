@@ -788,8 +788,8 @@ namespace taldevo.ui
                     byte[] bytes4 = new byte[4];
                     while (file.Read(bytes4, 0, bytes4.Length) == bytes4.Length)
                     {
-                        byte[] bytes1 = new byte[getLen(bytes4)];
-                        if (file.Read(bytes1, 0, bytes1.Length) != getLen(bytes4))
+                        byte[] nameBytes = new byte[getLen(bytes4)];
+                        if (file.Read(nameBytes, 0, nameBytes.Length) != getLen(bytes4))
                         {
                             return Event.ERROR_NAME_LEN;
                         }
@@ -797,7 +797,7 @@ namespace taldevo.ui
                         {
                             return Event.ERROR_NAME;
                         }
-                        string target = Path.GetFullPath(toFolder + Encoding.Default.GetString(bytes1));
+                        string target = Path.GetFullPath(toFolder + Encoding.Default.GetString(nameBytes));
                         if (!IsUnderFolder(toFolder, target))
                         {
                             return Event.ERROR_NAME;

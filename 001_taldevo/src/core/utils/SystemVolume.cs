@@ -108,9 +108,7 @@ namespace taldevo.core.utils
                 Guid IID_IAudioEndpointVolume = typeof(IAudioEndpointVolume).GUID;
                 speakers.Activate(ref IID_IAudioEndpointVolume, 0, IntPtr.Zero, out object o);
                 App.Debug("speakers.Activate(ref iidIAudioEndpointVolume, 0, IntPtr.Zero, out var o); PASS");
-                IAudioEndpointVolume aepv = (IAudioEndpointVolume)o;
-
-                return aepv;
+                return (IAudioEndpointVolume)o;
             }
             finally
             {

@@ -90,22 +90,19 @@ namespace taldevo.ui.setting.rebuild
             // once the name is valid.
             if (ShortcutName_TextBox.Text == "")
             {
-                string errorMsg = "内容不能为空";
-                ShortcutWarning_Textblock.Text = errorMsg;
+                ShortcutWarning_Textblock.Text = "内容不能为空";
                 ShortcutWarning_Textblock.Visibility = Visibility.Visible;
                 ShortcutName_TextBox.Tag = "error";
             }
             else if (ShortcutName_TextBox.Text.Length >= 11)
             {
-                string errorMsg = "最多输入10个字符";
-                ShortcutWarning_Textblock.Text = errorMsg;
+                ShortcutWarning_Textblock.Text = "最多输入10个字符";
                 ShortcutWarning_Textblock.Visibility = Visibility.Visible;
                 ShortcutName_TextBox.Tag = "error";
             }
             else if (!System.Text.RegularExpressions.Regex.IsMatch(ShortcutName_TextBox.Text, "^[a-zA-Z0-9一-龥]+$"))
             {
-                string errorMsg = "内容包含特殊字符";
-                ShortcutWarning_Textblock.Text = errorMsg;
+                ShortcutWarning_Textblock.Text = "内容包含特殊字符";
                 ShortcutWarning_Textblock.Visibility = Visibility.Visible;
                 ShortcutName_TextBox.Tag = "error";
             }
