@@ -68,7 +68,7 @@ namespace taldevo
             InitializeComponent();
             WindowThd_InitViews();
             this.Closing += new System.ComponentModel.CancelEventHandler(OnClosing);//窗体关闭事件
-            this.StateChanged += new EventHandler(MainWindow_Activated);//窗口状态变化事件
+            this.StateChanged += new EventHandler(MainWindow_StateChanged);//窗口状态变化事件
             this.LayoutUpdated += new EventHandler(MainWindow_LayoutUpdated);
             App.onSystemRelease += new App.OnSystemRelease(OnRelease);//系统退出
 
@@ -157,7 +157,7 @@ namespace taldevo
         /// <summary>
         /// 窗口状态变化时切换标题栏样式
         /// </summary>
-        private void MainWindow_Activated(object sender, EventArgs e)
+        private void MainWindow_StateChanged(object sender, EventArgs e)
         {
             // Only the Normal state hides the title bar; Minimized and Maximized show a single
             // border.

@@ -221,13 +221,13 @@ namespace taldevo
         #region Render
         private void PlayClick(object sender, RoutedEventArgs e)
         {
-            App.Debug("[PLAY VIEW] [" + PlayerManager.Entity().isPaper.ToString() + "] [" + (sender as CheckBox).Tag?.ToString() + "] [" + (sender as CheckBox).IsChecked.ToString() + "]");
+            App.Debug("[PLAY VIEW] [" + PlayerManager.Entity().isPreparing.ToString() + "] [" + (sender as CheckBox).Tag?.ToString() + "] [" + (sender as CheckBox).IsChecked.ToString() + "]");
             // A "run" tag means a request is still loading, so the click is ignored.
             if ((string)(sender as CheckBox).Tag == "run")
             {
                 return;// 加载中禁止操作
             }
-            if (PlayerManager.Entity().isPaper)
+            if (PlayerManager.Entity().isPreparing)
             {
                 (sender as CheckBox).IsChecked = false;
                 return; //纸控制时禁止操作

@@ -113,7 +113,7 @@ namespace taldevo
         /// Re-entry guard for Play. While true, further Play calls return at once; the worker
         /// thread clears it when it finishes.
         /// </summary>
-        public bool isPaper;
+        public bool isPreparing;
         private WaveOut player;
         /// <summary>
         /// MP3 bytes of a spoken answer, built up chunk by chunk from ASR_XA_TTS events. When not
@@ -223,11 +223,11 @@ namespace taldevo
                 case UI.UI_USER_LOGOUT:
                 case UI.UI_HIDE_TOAST:
                     // Listening and thinking only stop the current audio. They keep isSpeech and
-                    // isPaper so a follow-up turn is treated as part of the same dialog.
+                    // isPreparing so a follow-up turn is treated as part of the same dialog.
                     if (ASR.ASR_ASR_LISTEN != evt && ASR.ASR_ASR_THINK != evt)
                     {
                         isSpeech = false;
-                        isPaper = false;
+                        isPreparing = false;
                     }
                     Stop();
                     break;
@@ -382,13 +382,13 @@ namespace taldevo
         }
         /// <summary>
         /// Playback runs on a new thread so the caller never waits for network or decoder setup.
-        /// isPaper keeps a second call from starting another worker while one is running.
+        /// isPreparing keeps a second call from starting another worker while one is running.
         /// </summary>
         public void Play()
         {
-            App.Debug("[START PLAY] [" + isPaper + "] [" + isReading + "]");
-            if (isPaper) return;
-            isPaper = true;
+            App.Debug("[START PLAY] [" + isPreparing + "] [" + isReading + "]");
+            if (isPreparing) return;
+            isPreparing = true;
             SetVoice();
 
             new Thread(() =>
@@ -435,7 +435,7 @@ namespace taldevo
                             {
                                 playIndex = 0;
                                 playState = PlayerManager.PSTATE.PLAY_END;
-                                isPaper = false;
+                                isPreparing = false;
                                 App.radioEvent(PLAY.PLAYER_END, isSpeech);
                                 return;
                             }
@@ -456,7 +456,7 @@ namespace taldevo
                                     player.Play();
                                     playState = PlayerManager.PSTATE.PLAY_ING;
                                     // Decoding and buffering run on their own thread so this
-                                    // worker can clear isPaper and return.
+                                    // worker can clear isPreparing and return.
                                     new Thread(runPlay).Start();
                                     break;
                                 }
@@ -490,8 +490,8 @@ namespace taldevo
                     }
                     Stop();
                 }
-                // Reached on every path except the list-end return, which clears isPaper itself.
-                isPaper = false;
+                // Reached on every path except the list-end return, which clears isPreparing itself.
+                isPreparing = false;
             }).Start();
 
 
