@@ -55,9 +55,6 @@ namespace taldevo
         [DllImport("kernel32.dll")]
         public static extern UIntPtr GlobalSize(IntPtr hMem);
 
-        [DllImport("gdi32.dll")]
-        private static extern bool DeleteObject(IntPtr hObject);
-
         [DllImport("GdiPlus.dll", CharSet = CharSet.Unicode, ExactSpelling = true)]
         private static extern int GdipCreateBitmapFromGdiDib(IntPtr pBIH, IntPtr pPix, out IntPtr pBitmap);
         private ShortcutWindow father;
@@ -179,17 +176,10 @@ namespace taldevo
                         }
                         else if (format.Contains(DataFormats.Bitmap))//image
                         {
-                            Bitmap bmp = (Bitmap)iData.GetData(System.Windows.Forms.DataFormats.Bitmap);
-                            IntPtr hBitmap = bmp.GetHbitmap();
                             BitmapSource image;
-                            try
+                            using (Bitmap bmp = (Bitmap)iData.GetData(System.Windows.Forms.DataFormats.Bitmap))
                             {
-                                image = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
-                            }
-                            finally
-                            {
-                                DeleteObject(hBitmap);
-                                bmp.Dispose();
+                                image = ui.prtsc.PrtscUtil.ToBitmapSource(bmp);
                             }
 
                             MemoryStream stream = new MemoryStream();
@@ -226,17 +216,10 @@ namespace taldevo
                         {
                             // The raw DIB is only used when no Bitmap format is offered.
                             MemoryStream mss = iData.GetData("DeviceIndependentBitmap") as System.IO.MemoryStream;
-                            Bitmap bmp = CF_DIBV5ToBitmap(mss.ToArray());
-                            IntPtr hBitmap = bmp.GetHbitmap();
                             BitmapSource image;
-                            try
+                            using (Bitmap bmp = CF_DIBV5ToBitmap(mss.ToArray()))
                             {
-                                image = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
-                            }
-                            finally
-                            {
-                                DeleteObject(hBitmap);
-                                bmp.Dispose();
+                                image = ui.prtsc.PrtscUtil.ToBitmapSource(bmp);
                             }
                             MemoryStream stream = new MemoryStream();
                             PngBitmapEncoder encoder = new PngBitmapEncoder();

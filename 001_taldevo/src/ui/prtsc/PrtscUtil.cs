@@ -122,7 +122,7 @@ namespace taldevo.ui.prtsc
             }
         }
 
-        private static BitmapSource ToBitmapSource(Bitmap bmp)
+        internal static BitmapSource ToBitmapSource(Bitmap bmp)
         {
             IntPtr hBitmap = bmp.GetHbitmap();
             try {

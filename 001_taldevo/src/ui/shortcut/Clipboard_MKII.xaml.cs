@@ -351,13 +351,12 @@ namespace taldevo.ui.shortcut
                                     {
                                         MemoryStream data = iData.GetData("DeviceIndependentBitmap") as MemoryStream;
                                         // The DIB bytes are turned into a GDI bitmap and then into
-                                        // a BitmapSource; the HBITMAP and the Bitmap are released after.
-                                        Bitmap bmp = CF_DIBV5ToBitmap(data.ToArray());
-                                        IntPtr hBitmap = bmp.GetHbitmap();
-                                        BitmapSource img = Imaging.CreateBitmapSourceFromHBitmap(hBitmap,
-                                            IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
-                                        DeleteObject(hBitmap);
-                                        bmp.Dispose();
+                                        // a BitmapSource, as the first clipboard panel does.
+                                        BitmapSource img;
+                                        using (Bitmap bmp = ShortcutClipboard.CF_DIBV5ToBitmap(data.ToArray()))
+                                        {
+                                            img = prtsc.PrtscUtil.ToBitmapSource(bmp);
+                                        }
                                         MemoryStream ms = new MemoryStream();
                                         PngBitmapEncoder encoder = new PngBitmapEncoder();
                                         encoder.Frames.Add(BitmapFrame.Create(img)); encoder.Save(ms);
@@ -740,9 +739,6 @@ namespace taldevo.ui.shortcut
         [DllImport("user32.dll")]
         static extern bool CloseClipboard();
 
-        [DllImport("gdi32.dll")]
-        static extern bool DeleteObject(IntPtr hObject);
-
         [DllImport("kernel32.dll")]
         public static extern UIntPtr GlobalSize(IntPtr hMem);
 
@@ -901,14 +897,12 @@ namespace taldevo.ui.shortcut
         {
             GCHandle pinnedObject = GCHandle.Alloc(data, GCHandleType.Pinned);
             BITMAPV5HEADER header = (BITMAPV5HEADER)Marshal.PtrToStructure(pinnedObject.AddrOfPinnedObject(), typeof(BITMAPV5HEADER));
-            Bitmap tk = new Bitmap(header.bV5Width, header.bV5Height, -(int)(header.bV5SizeImage / header.bV5Height),
+            Bitmap result = new Bitmap(header.bV5Width, header.bV5Height, -(int)(header.bV5SizeImage / header.bV5Height),
                 System.Drawing.Imaging.PixelFormat.Format24bppRgb,
                 new IntPtr(pinnedObject.AddrOfPinnedObject().ToInt32() + (int)header.bV5Size + (header.bV5Height - 1)
                 * (int)(header.bV5SizeImage / header.bV5Height)));
-            // The pixels are copied out before the pin is released, so the result does not point
-            // into data once the GC may move the array.
-            Bitmap result = new Bitmap(tk);
-            tk.Dispose();
+            // The pin is released while the Bitmap still points into data, so the pixels must be
+            // copied before the GC can move the array.
             pinnedObject.Free();
             return result;
         }
