@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -16,17 +18,28 @@ namespace taldevo.Tests
             return JsonConvert.DeserializeObject<Uninstall.Config>(JObject.FromObject(conf).ToString());
         }
 
-        // 提示：托盘程序存进配置的新版本就是卸载程序读到的 appTo；早于 versionInfo 的配置启动时补上，没有新版本时 appTo 为空
+        // 提示：托盘程序存进配置的新版本（连同 fileMD5）就是卸载程序读到的 appTo；早于 versionInfo 的配置启动时补上，没有新版本时 appTo 为空
         [Fact]
         public void Prompt_ReadsTheOfferTheTrayAppSaved()
         {
             Config conf = JsonConvert.DeserializeObject<Config>("{\"deviceid\":\"d\"}");
             Assert.True(conf.Check());
             Assert.Null(Read(conf).versionInfo.appTo);
-            conf.versionInfo.setOtaMsg("1.0.0.1", new OtaMsg { data = new List<OtaData> { new OtaData { url = "http://h/ota/app_1.0.0.2.pkres", versionDescribe = "<p>a</p>" } } }, "PCapp_windows");
-            Uninstall.OtaData offer = Read(conf).versionInfo.appTo.data[0];
-            Assert.Equal("app_1.0.0.2.pkres", offer.getUrlName());
-            Assert.Equal("<p>a</p>", offer.versionDescribe);
+            string package = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllBytes(package, Encoding.UTF8.GetBytes("abc"));
+                conf.versionInfo.setOtaMsg("1.0.0.1", new OtaMsg { data = new List<OtaData> { new OtaData { url = "http://h/ota/app_1.0.0.2.pkres", fileMD5 = "900150983cd24fb0d6963f7d28e17f72", versionDescribe = "<p>a</p>" } } }, "PCapp_windows");
+                Uninstall.OtaData offer = Read(conf).versionInfo.appTo.data[0];
+                Assert.Equal("app_1.0.0.2.pkres", offer.getUrlName());
+                Assert.Equal("<p>a</p>", offer.versionDescribe);
+                // 下载的包与应答里的 fileMD5 比对后才解包
+                Assert.Equal(offer.fileMD5, Uninstall.Utils.GetFileMd5Hash(package));
+            }
+            finally
+            {
+                File.Delete(package);
+            }
         }
     }
 }

@@ -28,6 +28,7 @@ namespace Uninstall
     public class OtaData
     {
         public string url;
+        public string fileMD5;
         public string versionDescribe;
 
         public string getUrlName()

@@ -114,7 +114,7 @@ namespace Uninstall.ui
             Console.WriteLine("url:" + ota.url);
             Console.WriteLine("file:" + file);
             string downloadResult = "";
-            if ((downloadResult = DownLoad(url, file)) == "true")
+            if ((downloadResult = DownLoad(url, file, ota.fileMD5)) == "true")
             {
                 dealPath = App.appPath + "\\tmp";
                 if (!Directory.Exists(dealPath)) Directory.CreateDirectory(dealPath);
@@ -139,7 +139,7 @@ namespace Uninstall.ui
             catch { }
         }
 
-        private string DownLoad(string url, string filePath)
+        private string DownLoad(string url, string filePath, string md5)
         {
             FileStream fs = null;
 
@@ -177,6 +177,8 @@ namespace Uninstall.ui
                 }
                 httpResponseStream.Close();
                 fs.Dispose();
+                if (Utils.GetFileMd5Hash(filePath) != md5)
+                    return "文件校验失败，请重试！";
                 return "true";
             }
             catch (Exception e)

@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Security.Cryptography;
 
 namespace Uninstall
 {
@@ -22,6 +24,16 @@ namespace Uninstall
                 try { Directory.Delete(d); ret.Add(d); } catch { }
             }
             return ret;
+        }
+
+        /// <summary>
+        /// 文件的 MD5，小写十六进制（与 OTA 应答的 fileMD5 同形）
+        /// </summary>
+        public static string GetFileMd5Hash(string path)
+        {
+            using (var md5 = MD5.Create())
+            using (var fs = File.OpenRead(path))
+                return BitConverter.ToString(md5.ComputeHash(fs)).Replace("-", "").ToLower();
         }
     }
 }
