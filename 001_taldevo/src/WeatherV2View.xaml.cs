@@ -418,12 +418,12 @@ namespace taldevo
                             if (indices != null)
                             {
                                 List<Item> source = new List<Item>();
-                                // At most 4 indices are shown. Even positions fill the K, V and
-                                // Icons fields, and odd positions fill K2, V2 and Icons2; each
-                                // position adds its own Item.
+                                // At most 4 indices are shown, two to a row. Even positions
+                                // start a row's Item with the K, V and Icons fields, and odd
+                                // positions fill K2, V2 and Icons2 of that same Item.
                                 for (int i = 0; i < indices.Count && i < 4; i++)
                                 {
-                                    Item item = new Item();
+                                    Item item = i % 2 == 0 ? new Item() : source[source.Count - 1];
                                     if (i % 2 == 0)
                                     {
                                         item.K = indices[i].title.main_title;
@@ -437,7 +437,7 @@ namespace taldevo
                                         item.Icons2 = indices[i].icon.sources[0].url;
                                     }
 
-                                    source.Add(item);
+                                    if (i % 2 == 0) source.Add(item);
                                 }
                                 DataIndices.ItemsSource = source;
                                 D_IndicesMainTitle.Text = titleMap["INDICES"];
