@@ -339,13 +339,17 @@ namespace taldevo.ui {
 
         /// <summary>
         /// The code is the text between "code=" and "&amp;state". For "...?code=ab12&amp;state=x",
-        /// size is the index after "code=" and the result is "ab12". If either marker is missing,
-        /// Substring throws.
+        /// size is the index after "code=" and the result is "ab12". A redirect without the code
+        /// (the user denied access) or without "&amp;state" after it shows the login error view.
         /// </summary>
         public void GetCode(string url) {
             AngleRunderSwitch();
             int    size  = url.IndexOf("code=") + 5;
             int    last  = url.IndexOf("&state");
+            if (size < 5 || last < size) {
+                initNetErrer("登录异常，请重新登录");
+                return;
+            }
 
             string code = url.Substring(size, last - size);
             // The same code can arrive from Navigated, NavigationError and DocumentCompleted, so
