@@ -41,6 +41,7 @@ namespace taldevo.ui
             AngleRunderSwitch();//启动加载条圈圈
             this.PromptRunStatus();//开始检查升级
             isShow = true;
+            father.Closed += (s, e) => isRun = false;//对话框关闭时停止轮播线程
         }
 
 
