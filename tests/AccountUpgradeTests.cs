@@ -68,6 +68,14 @@ namespace taldevo.Tests
             Assert.Equal(ok, Utils.CheckContact(type, contact));
         }
 
+        // 文本经 gzip 压缩成字符串后能原样解回
+        [Fact]
+        public void GzipTextComesBackWhole()
+        {
+            string text = "小爱鼠标 log " + new string('a', 300);
+            Assert.Equal(text, ZipUtil.DecompressGZipStream(ZipUtil.CompressGZipStream(text)));
+        }
+
         static OtaMsg Offer(string url)
         {
             return new OtaMsg { data = new List<OtaData> { new OtaData { url = url, versionName = "1.0.0.2" } } };

@@ -113,10 +113,9 @@ namespace taldevo
 
         public static string CompressGZipStream(string gzipText)
         {
-            // Compressed bytes are generally not valid UTF-8, so decoding them to a string
-            // replaces invalid sequences and the text cannot be relied on to round-trip through
-            // DecompressGZipStream.
-            return Encoding.UTF8.GetString(CompressGZipStream(Encoding.UTF8.GetBytes(gzipText)));
+            // Compressed bytes are not text, so they are carried as Base64, which
+            // DecompressGZipStream decodes back.
+            return Convert.ToBase64String(CompressGZipStream(Encoding.UTF8.GetBytes(gzipText)));
         }
 
         public static byte[] CompressGZipStream(byte[] zipData)
@@ -134,7 +133,7 @@ namespace taldevo
 
         public static string DecompressGZipStream(string unGzipText)
         {
-            return Encoding.UTF8.GetString(DecompressGZipStream(Encoding.UTF8.GetBytes(unGzipText)));
+            return Encoding.UTF8.GetString(DecompressGZipStream(Convert.FromBase64String(unGzipText)));
         }
 
         public static byte[] DecompressGZipStream(byte[] unGzipData)
