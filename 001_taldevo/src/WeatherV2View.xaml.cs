@@ -429,6 +429,7 @@ namespace taldevo
                                         item.K = indices[i].title.main_title;
                                         item.V = indices[i].detail;
                                         item.Icons = indices[i].icon.sources[0].url;
+                                        source.Add(item);
                                     }
                                     else
                                     {
@@ -436,8 +437,6 @@ namespace taldevo
                                         item.V2 = indices[i].detail;
                                         item.Icons2 = indices[i].icon.sources[0].url;
                                     }
-
-                                    if (i % 2 == 0) source.Add(item);
                                 }
                                 DataIndices.ItemsSource = source;
                                 D_IndicesMainTitle.Text = titleMap["INDICES"];
