@@ -423,9 +423,10 @@ namespace taldevo
                                 // positions fill K2, V2 and Icons2 of that same Item.
                                 for (int i = 0; i < indices.Count && i < 4; i++)
                                 {
-                                    Item item = i % 2 == 0 ? new Item() : source[source.Count - 1];
+                                    Item item;
                                     if (i % 2 == 0)
                                     {
+                                        item = new Item();
                                         item.K = indices[i].title.main_title;
                                         item.V = indices[i].detail;
                                         item.Icons = indices[i].icon.sources[0].url;
@@ -433,6 +434,7 @@ namespace taldevo
                                     }
                                     else
                                     {
+                                        item = source[source.Count - 1];
                                         item.K2 = indices[i].title.main_title;
                                         item.V2 = indices[i].detail;
                                         item.Icons2 = indices[i].icon.sources[0].url;
